@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
+using Layout;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
