@@ -85,6 +85,25 @@ namespace Xamarin.Forms
             }
         }
 
+        /// <summary>The app's own storage (the image cache), a folder in the data folder.</summary>
+        class Armazenamento : IIsolatedStorageFile
+        {
+            static string Caminho(string path) => Path.Combine(Phone.DataDir, "files", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Caminho(path)));
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Caminho(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Caminho(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Caminho(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+                => Task.FromResult<Stream>(new FileStream(Caminho(path), mode, access, share));
+        }
+
         class PlatformServices : IPlatformServices
         {
             public bool IsInvokeRequired => Thread.CurrentThread != Looper.MainLooper.Thread;
@@ -122,7 +141,7 @@ namespace Xamarin.Forms
             public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
                 => await new HttpClient().GetStreamAsync(uri, cancellationToken);
 
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new Armazenamento();
 
             public void OpenUriAction(Uri uri) => Phone.Current.AbrirUri(uri);
 
