@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using Android.Host;
+using EscolaApi;
+using Xamarin.Forms;
 using Xunit;
 
 namespace App1.Tests
@@ -13,13 +16,65 @@ namespace App1.Tests
 
     public static class Aparelho
     {
+        public const string Usuario = "20261001", Senha = "1234";
+
+        static readonly Lazy<Servidor> api = new Lazy<Servidor>(() =>
+        {
+            var servidor = new Servidor().Iniciar();
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + servidor.Porta);
+            Environment.SetEnvironmentVariable("HTTPS_PROXY", "http://127.0.0.1:" + servidor.Porta);
+            return servidor;
+        });
+
+        /// <summary>The school API stand-in, started once on a free port as the process's proxy.</summary>
+        public static Servidor Api => api.Value;
+
         /// <summary>Starts the program as the host does, from a fresh data folder.</summary>
         public static Phone Iniciar(Action<string> antes = null)
         {
+            _ = Api;
+            Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
             var pasta = Path.Combine(Path.GetTempPath(), "app1-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", pasta);
             antes?.Invoke(pasta);
             return Phone.Launch(typeof(App1.Droid.MainActivity).Assembly);
+        }
+
+        /// <summary>Types the login and password into Login and taps Entrar.</summary>
+        public static void Entrar(Phone phone, string login = Usuario, string senha = Senha)
+        {
+            Assert.True(phone.Esperar(() => phone.PaginaAtual is App1.Login));
+            phone.NoMain(() =>
+            {
+                var pagina = phone.PaginaAtual;
+                pagina.FindByName<Entry>("txtLogin").Text = login;
+                pagina.FindByName<Entry>("txtSenha").Text = senha;
+                ((IButtonController)pagina.FindByName<Button>("entrar")).SendClicked();
+            });
+        }
+
+        /// <summary>Logs in and waits for Inicial with its students loaded.</summary>
+        public static Phone Logado()
+        {
+            var phone = Iniciar();
+            Entrar(phone);
+            Assert.True(phone.Esperar(() => phone.PaginaAtual is Inicial i && !string.IsNullOrEmpty(i.FindByName<Label>("txtnotCare").Text) && !string.IsNullOrEmpty(i.FindByName<Label>("txtnot").Text)));
+            return phone;
+        }
+
+        public static T Nome<T>(Phone phone, string nome) where T : Element => phone.NoMain(() => phone.PaginaAtual.FindByName<T>(nome));
+
+        /// <summary>Waits for an alert with that message and answers it.</summary>
+        public static void Responder(Phone phone, string mensagem, string botao = "OK")
+        {
+            Assert.True(phone.Esperar(() => phone.Pendente != null && (phone.Pendente.Mensagem == mensagem || phone.Pendente.Titulo == mensagem)), "sem alerta " + mensagem);
+            phone.Responder(botao);
+        }
+
+        public static bool Mostrou(Phone phone, string texto)
+        {
+            lock (phone.Saida)
+                return phone.Saida.Any(l => l.Contains(texto));
         }
     }
 }
