@@ -282,6 +282,7 @@ namespace App1
                                 layoutBotoes.Spacing = -22;
                             }
                             listfase.Clicked += Botoes_Clicked;
+                            layoutBotoes.Children.Add(listfase);
                         }
                         var disciplinas = item["componentes"];
                         int auxx = 0;
@@ -508,14 +509,14 @@ namespace App1
                 Not7 = not7;
             }
 
-            string Descricao { set { descricao = value; } }
-            string Not1 { set { not1 = value; } }
-            string Not2 { set { not2 = value; } }
-            string Not3 { set { not3 = value; } }
-            string Not4 { set { not4 = value; } }
-            string Not5 { set { not5 = value; } }
-            string Not6 { set { not6 = value; } }
-            string Not7 { set { not7 = value; } }
+            public string Descricao { get { return descricao; } set { descricao = value; } }
+            public string Not1 { get { return not1; } set { not1 = value; } }
+            public string Not2 { get { return not2; } set { not2 = value; } }
+            public string Not3 { get { return not3; } set { not3 = value; } }
+            public string Not4 { get { return not4; } set { not4 = value; } }
+            public string Not5 { get { return not5; } set { not5 = value; } }
+            public string Not6 { get { return not6; } set { not6 = value; } }
+            public string Not7 { get { return not7; } set { not7 = value; } }
 
         }
     }

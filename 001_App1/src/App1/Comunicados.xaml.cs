@@ -197,7 +197,7 @@ namespace App1
 				Url = url;
 			}
 
-			string Title { set { title = value; } }
+			public string Title { get { return title; } set { title = value; } }
 			public string Description { set { description = value; } }
 			public string Image { get; set; }
 

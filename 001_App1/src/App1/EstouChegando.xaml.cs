@@ -33,13 +33,13 @@ namespace App1
                 Ativo = ativo;
             }
 
-            public string Name { set { name = value; } }
-            public string Codigo { set { codigo = value; } }
-            public string Image { set { image = value; } }
+            public string Name { get { return name; } set { name = value; } }
+            public string Codigo { get { return codigo; } set { codigo = value; } }
+            public string Image { get { return image; } set { image = value; } }
             public string Etapa { set { etapa = value; } }
             public string Curso { set { curso = value; } }
             public string Turma { set { turma = value; } }
-            public bool Ativo { set { ativo = value; } }
+            public bool Ativo { get { return ativo; } set { ativo = value; } }
         }
 
         private List<NomeAlunoEstouChegando> AlunosListEstouchegando = new List<NomeAlunoEstouChegando>();

@@ -87,6 +87,7 @@ namespace App1
             {
                await Navigation.PushAsync(new Web("http://www.app-maker.example/politica-privacidade/"));
             };
+            layPriv.GestureRecognizers.Add(tapGesture);
                
 
             if (Device.OS == TargetPlatform.Windows)
@@ -800,6 +801,7 @@ namespace App1
 
                               }
                           };
+                        ContextActions.Add(copyLinha);
 
                     }
                 }catch

@@ -169,33 +169,33 @@ namespace App1
                 NotaMax = notaMax;
                 Avaliacoes = avaliacoes;
             }
-            string Descricao
+            public string Descricao
             {
                 set;
                 get;
             }
-            string Calculo
+            public string Calculo
             {
                 set;
                 get;
 
             }
-            string Nota
+            public string Nota
             {
                 set;
                 get;
             }
-            string Peso
+            public string Peso
             {
                 set;
                 get;
             }
-            string NotaMax
+            public string NotaMax
             {
                 set;
                 get;
             }
-            string Avaliacoes
+            public string Avaliacoes
             {
                 set;
                 get;

@@ -132,8 +132,9 @@ namespace App1
 				set { titulo = value; }
 
 			}
-			private string Descricao
+			public string Descricao
 			{
+				get { return descricao; }
 				set { descricao = value; }
 
 			}

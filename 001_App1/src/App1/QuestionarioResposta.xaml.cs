@@ -145,15 +145,15 @@ namespace App1
 
                 string TokenValido { set; get; }
                 string IdQuestao { set; get; }
-                string Titulo { set; get; }
+                public string Titulo { set; get; }
                 string Descricao { set; get; }
                 string RelativoId { set; get; }
-                string TituloResp { set; get; }
+                public string TituloResp { set; get; }
                 string IdBloco { set; get; }
-                string ImagemResp { set; get; }
+                public string ImagemResp { set; get; }
                 string IndDivisao { set; get; }
-                bool IndImg { set; get; }
-                bool IndTexto { set; get; }
+                public bool IndImg { set; get; }
+                public bool IndTexto { set; get; }
             }
 
         }

@@ -31,14 +31,16 @@ namespace App1
                 this.Prazo = prazo;
             }
 
-            string Title
+            public string Title
             {
+                get { return title; }
                 set { title = value; }
 
             }
 
-            string Description
+            public string Description
             {
+                get { return description; }
                 set { description = value; }
             }
 
@@ -47,8 +49,9 @@ namespace App1
                 get;
                 private set;
             }
-            string Prazo
+            public string Prazo
             {
+                get { return prazo; }
                 set { prazo = value; }
             }
 

@@ -255,7 +255,7 @@ namespace App1
             }
 
             public string Title { get; private set; }
-            string Description { set { _description = value; } }
+            public string Description { get { return _description; } set { _description = value; } }
             public string Conteudo { get; private set; }
             public string ContPage { get; private set; }
         }
