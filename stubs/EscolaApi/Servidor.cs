@@ -215,7 +215,7 @@ namespace EscolaApi
                 case "aluno/ocorrencias/json":
                 case "aluno/comunicados/json":
                 case "aluno/salavirtual/json":
-                    var lista = aluno?[rota.Split('/')[1]];
+                    var lista = ((JObject)aluno)?.GetValue(rota.Split('/')[1], StringComparison.OrdinalIgnoreCase);
                     return ComToken(aluno == null ? new JToken[0] : Pagina(lista, q), v);
                 case "aluno/notasparciais":
                 case "aluno/boletim":
