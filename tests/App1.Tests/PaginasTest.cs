@@ -53,5 +53,25 @@ namespace App1.Tests
             }
             finally { phone.Parar(); }
         }
+    
+        [Fact]
+        public void ConteudoRowOpensConteudoPageWithTheWholeContentAndHomework()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyAul");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas));
+                Tocar(phone, "conteudobt");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is pgConteudo && phone.Tela().Contains("Frações equivalentes e simplificação de ...")));
+                phone.NoMain(() => Nome<ListView>(phone, "list").NotifyRowTapped(0, null));
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is ConteudoPage));
+                var tela = phone.Tela();
+                Assert.Contains("\"11/12 - Matemática\"", tela);
+                Assert.Contains("simplificação de frações.\r\nExercícios da página 42.", tela);
+                Assert.Contains("\"Lista de exercícios 5\"", tela);
+            }
+            finally { phone.Parar(); }
+        }
     }
 }
