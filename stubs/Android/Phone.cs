@@ -136,9 +136,12 @@ namespace Android.Host
 
         internal void IniciarServico(Android.Content.Intent intent)
         {
-            var servico = (Android.App.Service)(Servico ?? (Servico = Activator.CreateInstance(intent.Component)));
-            servico.OnCreate();
-            servico.OnStartCommand(intent, 0, 1);
+            if (Servico == null)
+            {
+                Servico = Activator.CreateInstance(intent.Component);
+                ((Android.App.Service)Servico).OnCreate();
+            }
+            ((Android.App.Service)Servico).OnStartCommand(intent, 0, 1);
         }
 
         internal void AssinarAlertas()

@@ -272,8 +272,7 @@ namespace EscolaApi
                     var texto = Valor(q, "mensagem");
                     if (texto == "")
                         return Resultado(v, new JArray(new JObject { ["idMensagem"] = "Null", ["de_nome"] = "" }));
-                    var pessoa = aluno["pessoas"].FirstOrDefault(p => (string)p["coddis"] == Valor(q, "coddis") && (string)p["subdis"] == Valor(q, "subdis"));
-                    var mensagem = NovaMensagem(codigo, Valor(q, "coddis"), Valor(q, "subdis"), Valor(q, "de_idUsuario"), (string)aluno["nome"], Valor(q, "para_idUsuario"), (string)pessoa?["professor_nome"] ?? "", texto);
+                    var mensagem = NovaMensagem(codigo, Valor(q, "coddis"), Valor(q, "subdis"), Valor(q, "de_idUsuario"), Valor(q, "para_idUsuario"), texto);
                     return Resultado(v, new JArray(new JObject { ["idMensagem"] = mensagem["idMensagem"], ["de_nome"] = mensagem["de_nome"] }));
                 }
                 case "mensagens/gravarlido/json":
@@ -320,13 +319,16 @@ namespace EscolaApi
             return item;
         }
 
-        /// <summary>Stores a message and returns it; a teacher's message is added the same way.</summary>
-        public JObject NovaMensagem(string codigo, string coddis, string subdis, string de, string deNome, string para, string paraNome, string texto)
+        /// <summary>Stores a message, from the family or from the discipline's teacher, and returns it.</summary>
+        public JObject NovaMensagem(string codigo, string coddis, string subdis, string de, string para, string texto)
         {
             lock (trava)
             {
                 var aluno = Aluno(codigo);
                 var pessoa = aluno["pessoas"].First(p => (string)p["coddis"] == coddis && (string)p["subdis"] == subdis);
+                var daFamilia = de == (string)aluno["idUsuario"];
+                var deNome = daFamilia ? aluno["nome"] : pessoa["professor_nome"];
+                var paraNome = daFamilia ? pessoa["professor_nome"] : aluno["nome"];
                 var mensagem = new JObject
                 {
                     ["idMensagem"] = Mensagens.Select(m => (int)m["idMensagem"]).DefaultIfEmpty(0).Max() + 1,

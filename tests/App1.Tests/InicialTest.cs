@@ -33,7 +33,6 @@ namespace App1.Tests
         {
             var phone = Logado();
             phone.Parar();
-            var pasta = System.Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
             phone = Android.Host.Phone.Launch(typeof(App1.Droid.MainActivity).Assembly);
             try
             {
@@ -120,7 +119,7 @@ namespace App1.Tests
                 Assert.True(phone.Esperar(() => contexto.GetSharedPreferences("Token", FileCreationMode.Private).GetString("Token", "") != ""));
                 contexto.StartService(new Intent(contexto, typeof(App1.Droid.SimpleService)));
                 Assert.True(phone.Esperar(() => Mostrou(phone, "Toast: Ana Souza: 7 notificações")));
-                var nova = Api.NovaMensagem(Usuario, "MAT", "0", "11", "Carlos Lima", "501", "Ana Souza", "Nova tarefa");
+                var nova = Api.NovaMensagem(Usuario, "MAT", "0", "11", "501", "Nova tarefa");
                 contexto.StartService(new Intent(contexto, typeof(App1.Droid.SimpleService)));
                 Assert.True(phone.Esperar(() => Mostrou(phone, "Toast: Ana Souza: 8 notificações")));
                 Api.MarcarLida(nova["idMensagem"].ToString());

@@ -15,6 +15,14 @@ namespace App1.Tests
             phone.NoMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
         }
 
+        /// <summary>Opens Aulas from Inicial's tile, then one of its two images.</summary>
+        static void AbrirPorAulas(Android.Host.Phone phone, string imagem)
+        {
+            Tocar(phone, "lyAul");
+            Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas));
+            Tocar(phone, imagem);
+        }
+
         [Fact]
         public void EstouChegandoSendsHabWithThePositionThenDesAndStopsListening()
         {
@@ -41,9 +49,7 @@ namespace App1.Tests
             var phone = Logado();
             try
             {
-                Tocar(phone, "lyAul");
-                Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas));
-                Tocar(phone, "salaVirtualbt");
+                AbrirPorAulas(phone, "salaVirtualbt");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is SalaVirtual && phone.Tela().Contains("Trabalho de Ciências")), phone.Tela() + string.Join("\n", phone.Falhas));
                 var tela = phone.Tela();
                 Assert.Contains("\"20\"", tela);
@@ -60,9 +66,7 @@ namespace App1.Tests
             var phone = Logado();
             try
             {
-                Tocar(phone, "lyAul");
-                Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas));
-                Tocar(phone, "conteudobt");
+                AbrirPorAulas(phone, "conteudobt");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is pgConteudo && phone.Tela().Contains("Frações equivalentes e simplificação de ...")));
                 phone.NoMain(() => Nome<ListView>(phone, "list").NotifyRowTapped(0, null));
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is ConteudoPage));

@@ -73,14 +73,12 @@ namespace App1
                     retorno = conteudo["resultado"].Value<string>("retorno");
                     if (retorno != "False")
                     {
-                        ListPessoas.Clear();
                         foreach (JToken pessoa in conteudo["lista"])
                         {
                             var qtde = pessoa.Value<string>("qtde");
                             var title = pessoa.Value<string>("professor_nome") + " - " + pessoa.Value<string>("disciplina_nome") + (qtde != null && qtde != "0" ? " (" + qtde + ")" : "");
                             ListPessoas.Add(new PessoasList(title, pessoa.Value<string>("sexo"), pessoa));
                         }
-                        list.ItemsSource = null;
                         list.ItemsSource = ListPessoas;
                     }
                 }
