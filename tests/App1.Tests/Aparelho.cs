@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Host;
 using EscolaApi;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace App1.Tests
@@ -63,6 +64,21 @@ namespace App1.Tests
         }
 
         public static T Nome<T>(Phone phone, string nome) where T : Element => phone.NoMain(() => phone.PaginaAtual.FindByName<T>(nome));
+
+        /// <summary>Taps a named view as a finger does, through its tap gesture.</summary>
+        public static void Tocar(Phone phone, string nome)
+        {
+            var view = Nome<View>(phone, nome);
+            phone.NoMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+        }
+
+        /// <summary>Taps row i of the page's list.</summary>
+        public static void TocarLinha(Phone phone, int i, string lista = "list")
+            => phone.NoMain(() => Nome<ListView>(phone, lista).NotifyRowTapped(i, null));
+
+        /// <summary>Clicks the page's button that shows that text.</summary>
+        public static void Clicar(Phone phone, string texto)
+            => phone.NoMain(() => ((IButtonController)phone.PaginaAtual.Descendants().OfType<Button>().First(b => b.Text == texto)).SendClicked());
 
         /// <summary>Waits for an alert with that message and answers it.</summary>
         public static void Responder(Phone phone, string mensagem, string botao = "OK")

@@ -102,8 +102,7 @@ namespace App1.Tests
             var phone = Logado();
             try
             {
-                var view = Nome<View>(phone, tile);
-                phone.NoMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+                Tocar(phone, tile);
                 Assert.True(phone.Esperar(() => pagina.IsInstanceOfType(phone.PaginaAtual)));
             }
             finally { phone.Parar(); }

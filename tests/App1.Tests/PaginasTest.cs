@@ -9,12 +9,6 @@ namespace App1.Tests
     [Collection("App")]
     public class PaginasTest
     {
-        static void Tocar(Android.Host.Phone phone, string nome)
-        {
-            var view = Nome<View>(phone, nome);
-            phone.NoMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
-        }
-
         /// <summary>Opens Aulas from Inicial's tile, then one of its two images.</summary>
         static void AbrirPorAulas(Android.Host.Phone phone, string imagem)
         {
@@ -54,7 +48,7 @@ namespace App1.Tests
                 var tela = phone.Tela();
                 Assert.Contains("\"20\"", tela);
                 Assert.Contains("Vídeo sobre o ciclo da água", tela);
-                phone.NoMain(() => Nome<ListView>(phone, "list").NotifyRowTapped(0, null));
+                TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("http://docs.school-portal.example/sv/1.html")));
             }
             finally { phone.Parar(); }
@@ -68,12 +62,178 @@ namespace App1.Tests
             {
                 AbrirPorAulas(phone, "conteudobt");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is pgConteudo && phone.Tela().Contains("Frações equivalentes e simplificação de ...")));
-                phone.NoMain(() => Nome<ListView>(phone, "list").NotifyRowTapped(0, null));
+                TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is ConteudoPage));
                 var tela = phone.Tela();
                 Assert.Contains("\"11/12 - Matemática\"", tela);
                 Assert.Contains("simplificação de frações.\r\nExercícios da página 42.", tela);
                 Assert.Contains("\"Lista de exercícios 5\"", tela);
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void ComunicadosTabsListTheirRowsAndAnOpenedUnreadOccurrenceTurnsRead()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyCom");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Comunicados && phone.Tela().Contains("\"10/12 - História\"")));
+                Clicar(phone, "Ocorrências");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("Image \"mail1.png\"")));
+                Assert.Equal("1", Nome<Label>(phone, "notific").Text);
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("http://docs.school-portal.example/ocorrencias/1.html")));
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Comunicados && !phone.Tela().Contains("mail1.png")));
+                Assert.False(Nome<Label>(phone, "notific").IsVisible);
+                Clicar(phone, "Comunicados");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"02/12 - Calendário de provas\"")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void WebLoadsTheUrlWithAccentsFoldedAndOpensAFollowedLinkInTheBrowser()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyCom");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Comunicados && phone.Tela().Contains("10/12 - História")));
+                Clicar(phone, "Comunicados");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("05/12 - Festa de fim de ano")));
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("\"http://docs.school-portal.example/comunicados/Festa%20de%20confraternizacao.html\"")));
+                var web = phone.NoMain(() => phone.PaginaAtual.Descendants().OfType<WebView>().First());
+                var navegacao = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "http://docs.school-portal.example/anexo.pdf");
+                phone.NoMain(() => ((IWebViewController)web).SendNavigating(navegacao));
+                Assert.True(navegacao.Cancel);
+                Assert.True(phone.Esperar(() => Mostrou(phone, "Abrindo no navegador: http://docs.school-portal.example/anexo.pdf")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void FinanceiroListsBillsByKindCopiesTheDigitableLineAndShowsPaidValues()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyFin");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Financeiro && phone.Tela().Contains("\"10/11/2026\"")));
+                TocarLinha(phone, 0);
+                Responder(phone, "Copiar linha Digitavel para pagamento?");
+                Assert.True(phone.Esperar(() => Mostrou(phone, "Área de transferência: 34191.79001 01043.510047 91020.150008 1 91230000098000")));
+                Clicar(phone, "A Vencer");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/01/2027\"")));
+                Clicar(phone, "Pagos");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/10/2026\"")));
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.Pendente?.Mensagem == "Valor: R$350,00\r\nValor Pago: R$350,00"));
+                phone.Responder("OK");
+                var lista = Nome<ListView>(phone, "list");
+                phone.NoMain(() => ((IMenuItemController)((ITemplatedItemsView<Cell>)lista).TemplatedItems[0].ContextActions.Single()).Activate());
+                Assert.True(phone.Esperar(() => Mostrou(phone, "Área de transferência: 34191.79001 01043.510047 91020.150008 3 91000000035000")));
+                Clicar(phone, "Pagos");
+                phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
+                Responder(phone, "Escolha o tipo de boleto", "BOLETOS A VENCER");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/01/2027\"")));
+                Tocar(phone, "layPriv");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("politica-privacidade")));
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Financeiro));
+                phone.Tela();
+                phone.Comando("row 1 1");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Não existem boletos em Aberto\"")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void NotasParciaisShowsEachPhaseByButtonAndActionSheet()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyNot");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasParciais && phone.Tela().Contains("\"8,5\"")));
+                Assert.Contains("Label \"Português\"\n      [14] Label \"-\"", phone.Tela());
+                Clicar(phone, "2º Bimestre");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"7,0\"") && !phone.Tela().Contains("Português")));
+                phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
+                Responder(phone, "Escolha a Fase", "3º Bimestre");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Não existem informações para esta fase\"")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void NotasDetalhadasShowsGroupsAndAssessmentsOrTheEmptyMessage()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyNot");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasParciais && phone.Tela().Contains("\"8,5\"")));
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasDetalhadas && phone.Tela().Contains("Trabalho em grupo")));
+                var tela = phone.Tela();
+                Assert.Contains("\"Notas Detalhadas - Matemática\"", tela);
+                Assert.Contains("\"Nota:8,5\"", tela);
+                Assert.Contains("\"Provas\"", tela);
+                Assert.Contains("\"(Média ponderada)\"", tela);
+                Assert.Contains("\"Prova 2\"", tela);
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasParciais));
+                TocarLinha(phone, 1);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasDetalhadas && phone.Tela().Contains("Não existem notas para esta disciplina nesta fase")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void BoletimShowsColumnsAndReloadsThePhaseChosen()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyBol");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Boletin && phone.Tela().Contains("Português")));
+                Assert.Contains("Label \"Disciplina\"\n  [8] Label \"Nota\"\n  [9] Label \"Faltas\"\n  [10] Label \"Rec.\"", phone.Tela());
+                Assert.Contains("Label \"Matemática\"\n      [13] Label \"8,5\"\n      [14] Label \"2\"\n      [15] Label \"-\"", phone.Tela());
+                Clicar(phone, "2º Bimestre");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"7,0\"") && !phone.Tela().Contains("Português")));
+                phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
+                Responder(phone, "Escolha a Fase", "1º Bimestre");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("Português")));
+            }
+            finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void QuestionariosLeadThroughBlocksAndDivisionsToTheirAnswers()
+        {
+            var phone = Logado();
+            try
+            {
+                Tocar(phone, "lyRel");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDados && phone.Tela().Contains("Convívio em grupo")));
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDivisao && phone.Tela().Contains("Raciocínio lógico")));
+                TocarLinha(phone, 0);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta && phone.Tela().Contains("Expressa-se com clareza")));
+                Assert.Contains("Image \"http://docs.school-portal.example/colegios/SYMELIA/estrela.png\"", phone.Tela());
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDivisao));
+                TocarLinha(phone, 2);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta && Nome<View>(phone, "semDados").IsVisible));
+                phone.Comando("back");
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDados));
+                TocarLinha(phone, 1);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta && phone.Tela().Contains("\"Resposta: Sempre\"")));
             }
             finally { phone.Parar(); }
         }
