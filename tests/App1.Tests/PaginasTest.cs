@@ -46,10 +46,18 @@ namespace App1.Tests
                 AbrirPorAulas(phone, "salaVirtualbt");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is SalaVirtual && phone.Tela().Contains("Trabalho de Ciências")), phone.Tela() + string.Join("\n", phone.Falhas));
                 var tela = phone.Tela();
-                Assert.Contains("\"20\"", tela);
+                Assert.Contains("Label \"20\"\n      [9] Label \"DEZ\"", tela);
                 Assert.Contains("Vídeo sobre o ciclo da água", tela);
+                Assert.Equal(2, tela.Split("\"Prazo\"").Length - 1);
+                var lista = Nome<ListView>(phone, "list");
+                Assert.Equal(Color.Gray, phone.NoMain(() => ((ViewCell)((ITemplatedItemsView<Cell>)lista).TemplatedItems[1]).View.Descendants().OfType<Frame>().First().BackgroundColor));
                 TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("http://docs.school-portal.example/sv/1.html")));
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is SalaVirtual));
+                phone.Tela();
+                phone.Comando("row 1 1");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Nenhum conteúdo encontrado\"")));
             }
             finally { phone.Parar(); }
         }
