@@ -278,7 +278,7 @@ namespace EscolaApi
                 case "mensagens/gravarlido/json":
                     if (aluno != null)
                         foreach (var id in Valor(q, "lista").Split(',', StringSplitOptions.RemoveEmptyEntries))
-                            MarcarLida(id);
+                            MarcarLida(id, (string)aluno["idUsuario"]);
                     return Resultado(v, new JArray());
                 case "portaria/localizacaogravar/json":
                     if (!valido)
@@ -342,13 +342,13 @@ namespace EscolaApi
             }
         }
 
-        /// <summary>Sets a message's read time to now.</summary>
-        public void MarcarLida(string id)
+        /// <summary>Sets a message's read time to now; given a reader, only for a message sent to that reader.</summary>
+        public void MarcarLida(string id, string leitor = null)
         {
             lock (trava)
             {
                 var mensagem = Mensagens.FirstOrDefault(m => ((int)m["idMensagem"]).ToString() == id);
-                if (mensagem != null && (string)mensagem["lido"] == "")
+                if (mensagem != null && (string)mensagem["lido"] == "" && (leitor == null || (string)mensagem["para_idUsuario"] == leitor))
                 {
                     mensagem["lido"] = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
                     mensagem["lidoPor_nome"] = mensagem["para_nome"];

@@ -121,7 +121,7 @@ namespace App1.Tests
                 var nova = Api.NovaMensagem(Usuario, "MAT", "0", "11", "501", "Nova tarefa");
                 contexto.StartService(new Intent(contexto, typeof(App1.Droid.SimpleService)));
                 Assert.True(phone.Esperar(() => Mostrou(phone, "Toast: Ana Souza: 8 notificações")));
-                Api.MarcarLida(nova["idMensagem"].ToString());
+                nova.Remove();
             }
             finally { phone.Parar(); }
         }
