@@ -9,11 +9,11 @@ namespace App1.Tests
     [Collection("App")]
     public class PaginasTest
     {
-        /// <summary>Opens Aulas from Inicial's tile, then one of its two images.</summary>
+        /// <summary>Opens Aulas from Inicial's tile, checks that it shows its two images (J6), then taps one.</summary>
         static void AbrirPorAulas(Android.Host.Phone phone, string imagem)
         {
             Tocar(phone, "lyAul");
-            Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas));
+            Assert.True(phone.Esperar(() => phone.PaginaAtual is Aulas && phone.Tela().Contains("Image salaVirtualbt \"salavirtual\"\n  [4] Image conteudobt \"conteudo\"")));
             Tocar(phone, imagem);
         }
 
