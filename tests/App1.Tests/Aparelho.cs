@@ -76,9 +76,11 @@ namespace App1.Tests
         public static void TocarLinha(Phone phone, int i, string lista = "list")
             => phone.NoMain(() => Nome<ListView>(phone, lista).NotifyRowTapped(i, null));
 
-        /// <summary>Clicks the page's button that shows that text.</summary>
+        /// <summary>Clicks the page's button that shows that text, as long as it is on the screen.</summary>
         public static void Clicar(Phone phone, string texto)
-            => phone.NoMain(() => ((IButtonController)phone.PaginaAtual.Descendants().OfType<Button>().First(b => b.Text == texto)).SendClicked());
+            => phone.NoMain(() => ((IButtonController)phone.PaginaAtual.Descendants().OfType<Button>().First(b => b.Text == texto && Visivel(b))).SendClicked());
+
+        static bool Visivel(Element e) => e == null || (!(e is VisualElement v) || v.IsVisible) && Visivel(e.Parent);
 
         /// <summary>Waits for an alert with that message and answers it.</summary>
         public static void Responder(Phone phone, string mensagem, string botao = "OK")

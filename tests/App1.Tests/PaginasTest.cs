@@ -136,7 +136,8 @@ namespace App1.Tests
                 Assert.True(phone.Esperar(() => Mostrou(phone, "Área de transferência: 34191.79001 01043.510047 91020.150008 1 91230000098000")));
                 Clicar(phone, "A Vencer");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/01/2027\"")));
-                Clicar(phone, "Pagos");
+                phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
+                Responder(phone, "Escolha o tipo de boleto", "BOLETOS PAGOS");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/10/2026\"")));
                 TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.Pendente?.Mensagem == "Valor: R$350,00\r\nValor Pago: R$350,00"));
@@ -144,10 +145,6 @@ namespace App1.Tests
                 var lista = Nome<ListView>(phone, "list");
                 phone.NoMain(() => ((IMenuItemController)((ITemplatedItemsView<Cell>)lista).TemplatedItems[0].ContextActions.Single()).Activate());
                 Assert.True(phone.Esperar(() => Mostrou(phone, "Área de transferência: 34191.79001 01043.510047 91020.150008 3 91000000035000")));
-                Clicar(phone, "Pagos");
-                phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
-                Responder(phone, "Escolha o tipo de boleto", "BOLETOS A VENCER");
-                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"10/01/2027\"")));
                 Tocar(phone, "layPriv");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is Web && phone.Tela().Contains("politica-privacidade")));
                 phone.Comando("back");

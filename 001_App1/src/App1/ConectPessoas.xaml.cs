@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Layout;
@@ -54,9 +53,8 @@ namespace App1
             montarLista(escola, codigo, token, removerAcentos.remover(turma), removerAcentos.remover(curso));
         }
 
-        public async Task<List<string>> montarLista(string escola, string codigo, string token, string turma, string curso)
+        public async void montarLista(string escola, string codigo, string token, string turma, string curso)
         {
-            List<string> repositories = new List<string>();
             string retorno = "";
             ActivityIndicatorLayout.IsVisible = true;
             activ.IsRunning = true;
@@ -96,7 +94,6 @@ namespace App1
             }
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
-            return repositories;
         }
     }
 }
