@@ -29,15 +29,22 @@ namespace App1.Tests
         }
 
         [Fact]
-        public void SecondStartWithTheSavedTokenOpensInicial()
+        public void FirstInicialShowsTheTutorialAndASecondStartWithTheSavedTokenOpensInicialWithoutIt()
         {
             var phone = Logado();
+            Assert.True(Nome<View>(phone, "LaytutIni").IsVisible);
+            Assert.Contains("Image imgCheck \"checadoN.png\"", phone.Tela());
+            Tocar(phone, "imgCheck");
+            Assert.Contains("Image imgCheck \"checado.png\"", phone.Tela());
+            Clicar(phone, "OK");
+            Assert.False(Nome<View>(phone, "LaytutIni").IsVisible);
             phone.Parar();
             phone = Android.Host.Phone.Launch(typeof(App1.Droid.MainActivity).Assembly);
             try
             {
                 var ok = phone.Esperar(() => phone.PaginaAtual is Inicial i && i.FindByName<Label>("txtnotCare").Text == "7");
                 Assert.True(ok, phone.Tela() + string.Join("\n", phone.Falhas));
+                Assert.False(Nome<View>(phone, "LaytutIni").IsVisible);
             }
             finally { phone.Parar(); }
         }
