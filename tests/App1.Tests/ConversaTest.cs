@@ -88,8 +88,9 @@ namespace App1.Tests
                 Clicar(phone, "Enviar");
                 Responder(phone, "O campo texto não pode ser vazio");
                 phone.NoMain(() => Nome<Entry>(phone, "texto").Text = "Pode deixar, professor.");
+                var envio = DateTime.Now;
                 Clicar(phone, "Enviar");
-                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Enviado em " + DateTime.Now.Day + "/" + DateTime.Now.Month + " às ")));
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Enviado em " + envio.ToString("dd'/'MM 'às' HH':'mm") + "\"") || phone.Tela().Contains("\"Enviado em " + DateTime.Now.ToString("dd'/'MM 'às' HH':'mm") + "\"")));
                 var enviada = Api.Mensagens.Single(m => (string)m["mensagem"] == "Pode deixar, professor.");
                 Assert.Equal("11", (string)enviada["para_idUsuario"]);
 

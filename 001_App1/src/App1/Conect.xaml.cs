@@ -880,9 +880,9 @@ namespace App1
                         if (codigoMensagen != "Null")
                         {
                             texto.Text = "";
-                            // Built from local time without zero padding, e.g. 9 h 5 min on 3
-                            // March gives "Enviado em 3/3 às 9:5".
-                            dateTime.Text = "Enviado em " + dia + "/" + mes + " às " + hora + ":" + minutos + "";
+                            // Built from local time with two digits each, e.g. 9 h 5 min on 3
+                            // March gives "Enviado em 03/03 às 09:05".
+                            dateTime.Text = "Enviado em " + dia.PadLeft(2, '0') + "/" + mes.PadLeft(2, '0') + " às " + hora.PadLeft(2, '0') + ":" + minutos.PadLeft(2, '0') + "";
                             dateTime.TextColor = Color.Green;
                             ActivityIndicator.IsVisible = false;
                             ActivityIndicator.IsRunning = false;
