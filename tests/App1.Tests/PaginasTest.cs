@@ -33,6 +33,13 @@ namespace App1.Tests
                 phone.NoMain(() => chave.IsToggled = false);
                 Assert.True(phone.Esperar(() => Api.Localizacoes.Any(l => l.Situacao == "DES")));
                 Assert.False(Plugin.Geolocator.CrossGeolocator.Current.IsListening);
+
+                var celula = phone.NoMain(() => (ViewCell)lista.ItemTemplate.CreateContent());
+                phone.NoMain(() => celula.BindingContext = new EstouChegando.NomeAlunoEstouChegando("Doze", "12", "", "", "", "", true));
+                phone.NoMain(() => Application.Current.Properties["CodigoGps"] = "112,12,");
+                phone.NoMain(() => celula.View.Descendants().OfType<Switch>().First().IsToggled = false);
+                Assert.Equal("112,", phone.NoMain(() => Application.Current.Properties["CodigoGps"]));
+                Assert.True(phone.Esperar(() => Api.Localizacoes.Any(l => l.Situacao == "DES" && l.Alunos == "112,")));
             }
             finally { phone.Parar(); }
         }

@@ -183,10 +183,10 @@ namespace Layout
             {
                 // pego o código do gps
 
-                App.Current.Properties["CodigoGps"] = App.Current.Properties["CodigoGps"].ToString().Replace(swt.ClassId+",", "");
+                App.Current.Properties["CodigoGps"] = string.Join(",", Array.FindAll(App.Current.Properties["CodigoGps"].ToString().Split(','), c => c != swt.ClassId));
                 // The code is removed from the list first, so desativarGps gets the remaining
-                // codes, e.g. "12,7," minus "12," leaves "7,". Replace drops every match of "12,",
-                // including the end of a code such as "112,".
+                // codes, e.g. "12,7," minus 12 leaves "7,". Only whole codes are removed, so
+                // turning off 12 in "112,12," leaves "112,".
                 App.Current.Properties.Remove("GPS" + swt.ClassId);
 
 
