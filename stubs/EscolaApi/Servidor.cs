@@ -3,7 +3,8 @@
 // it answers CONNECT and completes TLS with the self-signed certificate beside this file. It answers
 // every route of api.md from dados.json, whatever the host and prefix and ignoring case: logins
 // issue tokens, every other route checks the token, and messages, read marks and gate reports are
-// kept while it runs.
+// kept while it runs. Tokens are kept while it runs too or, given a tokens file, in that file, one
+// line each with its family's login, so that they last across starts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,7 @@ namespace EscolaApi
         readonly JObject dados;
         readonly Dictionary<string, JObject> tokens = new Dictionary<string, JObject>();
         readonly object trava = new object();
+        readonly string arquivoTokens;
 
         /// <summary>Each gate report: codes, latitude, longitude and HAB or DES.</summary>
         public List<(string Alunos, string Latitude, string Longitude, string Situacao)> Localizacoes { get; } = new List<(string, string, string, string)>();
@@ -33,13 +35,21 @@ namespace EscolaApi
 
         public int Porta => ((IPEndPoint)ouvinte.LocalEndpoint).Port;
 
-        public Servidor(int porta = 0, string pasta = null)
+        public Servidor(int porta = 0, string pasta = null, string arquivoTokens = null)
         {
             pasta = pasta ?? AppContext.BaseDirectory;
             dados = JObject.Parse(File.ReadAllText(Path.Combine(pasta, "dados.json")));
             var pem = X509Certificate2.CreateFromPemFile(Path.Combine(pasta, "escola-api.crt"), Path.Combine(pasta, "escola-api.key"));
             certificado = X509CertificateLoader.LoadPkcs12(pem.Export(X509ContentType.Pfx), null);
             ouvinte = new TcpListener(IPAddress.Loopback, porta);
+            this.arquivoTokens = arquivoTokens;
+            if (File.Exists(arquivoTokens ?? ""))
+                foreach (var partes in File.ReadAllLines(arquivoTokens).Select(l => l.Split(' ')).Where(p => p.Length == 2))
+                {
+                    var familia = dados["familias"].FirstOrDefault(f => (string)f["login"] == partes[1]);
+                    if (familia != null)
+                        tokens[partes[0]] = (JObject)familia;
+                }
         }
 
         public Servidor Iniciar()
@@ -180,6 +190,8 @@ namespace EscolaApi
                     return new JObject { ["token"] = "", ["autenticado"] = false };
                 var token = Guid.NewGuid().ToString("N");
                 tokens[token] = (JObject)familia;
+                if (arquivoTokens != null)
+                    File.AppendAllText(arquivoTokens, token + " " + familia["login"] + "\n");
                 return new JObject { ["token"] = token, ["autenticado"] = true };
             }
 
