@@ -43,13 +43,9 @@ namespace EscolaApi
             certificado = X509CertificateLoader.LoadPkcs12(pem.Export(X509ContentType.Pfx), null);
             ouvinte = new TcpListener(IPAddress.Loopback, porta);
             this.arquivoTokens = arquivoTokens;
-            if (File.Exists(arquivoTokens ?? ""))
-                foreach (var partes in File.ReadAllLines(arquivoTokens).Select(l => l.Split(' ')).Where(p => p.Length == 2))
-                {
-                    var familia = dados["familias"].FirstOrDefault(f => (string)f["login"] == partes[1]);
-                    if (familia != null)
-                        tokens[partes[0]] = (JObject)familia;
-                }
+            if (File.Exists(arquivoTokens))
+                foreach (var partes in File.ReadAllLines(arquivoTokens).Select(l => l.Split(' ')))
+                    tokens[partes[0]] = (JObject)dados["familias"].FirstOrDefault(f => (string)f["login"] == partes[1]);
         }
 
         public Servidor Iniciar()
