@@ -48,7 +48,7 @@ namespace App1.Droid
                 if (token == "")
                     return;
                 var nomeAluno = ler("NomeAluno");
-                var uri = "http://api.portalescolar.example/PortalEscolarAPI/Mensagens/listarNotificacoes/json?token=" + token + "&escola=" + ler("Escola") + "&codigo=" + ler("Codigo");
+                var uri = "https://api.portalescolar.example/PortalEscolarAPI/Mensagens/listarNotificacoes/json?token=" + token + "&escola=" + ler("Escola") + "&codigo=" + ler("Codigo");
                 var httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Other");
                 var response = await httpClient.GetAsync(uri);

@@ -62,7 +62,7 @@ namespace App1
 
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "http://api.escola.example/EscolaAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola ?? "");
+            await GetAsync("aluno", "https://api.escola.example/EscolaAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola ?? "");
 
 
         }

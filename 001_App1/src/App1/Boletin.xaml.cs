@@ -83,13 +83,13 @@ namespace App1
 
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "", "http://api.school-service.example/SchoolServiceAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola + "");
+            await GetAsync("aluno", "", "https://api.school-service.example/SchoolServiceAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola + "");
         }
         public async void componentes(string token, string fase, string escola, string etapa, string curso, string codigo, string botao)
         {
             activ.IsRunning = true;
             ActivityIndicatorLayout.IsVisible = true;
-            await GetAsync("boletim", botao, "http://api.school-service.example/SchoolServiceAPI/Aluno/Boletim?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "&fase=" + fase + "");
+            await GetAsync("boletim", botao, "https://api.school-service.example/SchoolServiceAPI/Aluno/Boletim?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "&fase=" + fase + "");
             activ.IsRunning = false;
             ActivityIndicatorLayout.IsVisible = false;
         }
@@ -97,7 +97,7 @@ namespace App1
         {
             activ.IsRunning = true;
             ActivityIndicatorLayout.IsVisible = true;
-            await GetAsync("fase", botao, "http://api.school-service.example/SchoolServiceAPI/Aluno/Boletim?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "");
+            await GetAsync("fase", botao, "https://api.school-service.example/SchoolServiceAPI/Aluno/Boletim?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "");
             activ.IsRunning = false;
             ActivityIndicatorLayout.IsVisible = false;
         }

@@ -72,7 +72,7 @@ namespace App1
 			pagina = 1;
 			var Conexao = CrossConnectivity.Current.IsConnected;
 			if (Conexao == true) {
-				conteudo ("True", "Faltas", "http://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
+				conteudo ("True", "Faltas", "https://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
 				"&etapa=" + Application.Current.Properties ["Etapa"].ToString () + "&turma=" + Application.Current.Properties ["Turma"].ToString () + "&codigo=" + Application.Current.Properties ["Codigo"].ToString () + "&qtde=100&pagina=1");
 			} else {
 				DisplayAlert ("Erro", "Verifique sua Conexão com a internet", "OK");
@@ -91,7 +91,7 @@ namespace App1
 				pagina = 1;
 				Conexao = CrossConnectivity.Current.IsConnected;
 				if (Conexao == true) {
-				conteudo ("True", "Faltas", "http://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
+				conteudo ("True", "Faltas", "https://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
 				"&etapa=" + Application.Current.Properties ["Etapa"].ToString () + "&turma=" + Application.Current.Properties ["Turma"].ToString () + "&codigo=" + Application.Current.Properties ["Codigo"].ToString () + "&qtde=100&pagina=1");
 				} else {
 				DisplayAlert ("Erro", "Verifique sua Conexão com a internet", "OK");
@@ -111,7 +111,7 @@ namespace App1
 				Conexao = CrossConnectivity.Current.IsConnected;
 				if (Conexao == true) {
 				
-				conteudo ("True", "Ocorrencias", "http://api.portalescolar.example/PortalAPI/Aluno/Ocorrencias/json?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
+				conteudo ("True", "Ocorrencias", "https://api.portalescolar.example/PortalAPI/Aluno/Ocorrencias/json?token=" + token + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
 				"&etapa=" + Application.Current.Properties ["Etapa"].ToString () + "&codigo=" + Application.Current.Properties ["Codigo"].ToString () + "&qtde=30&pagina=1");
 				} else {
 				DisplayAlert ("Erro", "Verifique sua Conexão com a internet", "OK");
@@ -136,7 +136,7 @@ namespace App1
 				pagina = 1;
 				Conexao = CrossConnectivity.Current.IsConnected;
 				if (Conexao == true) {
-				conteudo ("True", "Comunidados", "http://api.portalescolar.example/PortalAPI/Aluno/Comunicados/json?token=" + token + "&escola=" + Escola.ToString () +
+				conteudo ("True", "Comunidados", "https://api.portalescolar.example/PortalAPI/Aluno/Comunicados/json?token=" + token + "&escola=" + Escola.ToString () +
 				"&etapa=" + Etapa.ToString () + "&codigo=" + Codigo.ToString () + "&qtde=100&pagina=1");
 				} else {
 				DisplayAlert ("Erro", "Verifique sua Conexão com a internet", "OK");
@@ -237,14 +237,14 @@ namespace App1
 
 		public async void aluno(string token, string escola)
 		{
-			await GetAsync("True","aluno", "http://api.portalescolar.example/PortalAPI/Aluno/Lista/json?token="+token+"&escola="+escola+ "");
+			await GetAsync("True","aluno", "https://api.portalescolar.example/PortalAPI/Aluno/Lista/json?token="+token+"&escola="+escola+ "");
 
 		}
 
 		public async void notificacoes(string token,string escola, string codigo)
 		{
 			try {
-				await GetAsync ("True", "notificacoes", "http://api.portalescolar.example/PortalAPI/Aluno/AvisoComunicados?token=" + token + "&Escola=" + escola + "&Codigo=" + codigo + "");
+				await GetAsync ("True", "notificacoes", "https://api.portalescolar.example/PortalAPI/Aluno/AvisoComunicados?token=" + token + "&Escola=" + escola + "&Codigo=" + codigo + "");
 
 			} catch{
 			}
@@ -366,7 +366,7 @@ namespace App1
 						notificacoes (tokenComunicado, escolaT, codigoT);
 						Application.Current.Properties ["Tipo"] = "Faltas";
 						pagina = 1;
-						conteudo("True","Faltas","http://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + Application.Current.Properties ["Token"].ToString () + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
+						conteudo("True","Faltas","https://api.portalescolar.example/PortalAPI/Aluno/Aulas/JSON?token=" + Application.Current.Properties ["Token"].ToString () + "&escola=" + Application.Current.Properties ["Escola"].ToString () +
 							"&etapa=" + varComunicadosList.Etapa.ToString () + "&turma=" + varComunicadosList.Turma.ToString () + "&codigo=" + varComunicadosList.Codigo.ToString () + "&qtde=100&pagina=1");
 
 						((ListView)sender).SelectedItem = null; // de-select the row

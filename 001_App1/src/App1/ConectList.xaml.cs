@@ -68,7 +68,7 @@ namespace App1
             List<string> repositories = new List<string>();
             try
             {
-                var url = string.Format(@"http://api.portal-escolar.example/PortalAPI/Mensagens/listarNotificacoes/json?" + "token=" + token + "&escola=" + escola + "&codigo=" + codigo + "", new object[0]);
+                var url = string.Format(@"https://api.portal-escolar.example/PortalAPI/Mensagens/listarNotificacoes/json?" + "token=" + token + "&escola=" + escola + "&codigo=" + codigo + "", new object[0]);
                 var httpClient = new HttpClient();
                 HttpResponseMessage response = new HttpResponseMessage();
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Other");

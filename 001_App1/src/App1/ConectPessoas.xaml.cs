@@ -60,7 +60,7 @@ namespace App1
             activ.IsRunning = true;
             try
             {
-                var url = "http://api.portal-escolar.example/PortalAPI/Mensagens/listarPessoas/json?" + "token=" + token + "&escola=" + escola + "&codigo=" + codigo + "&turma=" + turma + "&curso=" + curso;
+                var url = "https://api.portal-escolar.example/PortalAPI/Mensagens/listarPessoas/json?" + "token=" + token + "&escola=" + escola + "&codigo=" + codigo + "&turma=" + turma + "&curso=" + curso;
                 var httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Other");
                 var response = await httpClient.GetAsync(url);

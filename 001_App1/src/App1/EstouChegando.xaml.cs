@@ -46,7 +46,7 @@ namespace App1
 
         public async void alunos(String token, String escola)
         {
-            await GetAsync("aluno", "http://api.school-portal.example/SchoolApi/Aluno/Lista/json?token=" + token + "&escola=" + escola);
+            await GetAsync("aluno", "https://api.school-portal.example/SchoolApi/Aluno/Lista/json?token=" + token + "&escola=" + escola);
         }
 
         public async Task<List<string>> GetAsync(string tipo, string endereco)

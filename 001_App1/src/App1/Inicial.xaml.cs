@@ -476,7 +476,7 @@ namespace App1
         {
             ActivityIndicatorLayout.IsVisible = true;
             activ.IsRunning = true;
-            await GetFinanc("http://api.portalescolar.example/PortalEscolarAPI/Aluno/Financeiro/json?" + "token=" + token + "&" + "escola=" + escola + "&" + "codigo=" + codigo);
+            await GetFinanc("https://api.portalescolar.example/PortalEscolarAPI/Aluno/Financeiro/json?" + "token=" + token + "&" + "escola=" + escola + "&" + "codigo=" + codigo);
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
         }
@@ -484,21 +484,21 @@ namespace App1
         {
             ActivityIndicatorLayout.IsVisible = true;
             activ.IsRunning = true;
-            await GetAsync("acesso", escola, "0", "http://api.portalescolar.example/PortalEscolarAPI/Aluno/Acessos?" + "token=" + token + "&" + "codigo=" + Application.Current.Properties["Codigo"].ToString());
+            await GetAsync("acesso", escola, "0", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Acessos?" + "token=" + token + "&" + "codigo=" + Application.Current.Properties["Codigo"].ToString());
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
         }
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "", "0,", "http://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?" + "token=" + token + "&" + "escola=" + escola);
+            await GetAsync("aluno", "", "0,", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?" + "token=" + token + "&" + "escola=" + escola);
         }
         public async void notificacoes(string token, string escola, string codigo)
         {
-            await GetAsync("notificacoes", "", "0", "http://api.portalescolar.example/PortalEscolarAPI/Aluno/AvisoComunicados?" + "token=" + token + "&" + "Escola=" + escola + "&" + "Codigo=" + codigo);
+            await GetAsync("notificacoes", "", "0", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/AvisoComunicados?" + "token=" + token + "&" + "Escola=" + escola + "&" + "Codigo=" + codigo);
         }
         public async void notificacoesCare(string token, string escola, string codigo, string id)
         {
-            await GetAsync("notificacoesCare", "", "1", "http://api.portalescolar.example/PortalEscolarAPI/Mensagens/listarNotificacoes/json?token=" + token + "&escola=" + escola + "&codigo=" + codigo);
+            await GetAsync("notificacoesCare", "", "1", "https://api.portalescolar.example/PortalEscolarAPI/Mensagens/listarNotificacoes/json?token=" + token + "&escola=" + escola + "&codigo=" + codigo);
         }
         public async Task<List<String>> GetFinanc(string endereco)
         {

@@ -81,7 +81,7 @@ namespace App1
                 // Invoca a URI passado como argumento  
                 // via método asincrono GetAsync do  
                 // objeto HttpClient
-                var uri = string.Format($"http://api.school-grades.example/BrilaRexAPI/Aluno/LoginGet/json?escola=" + Uri.EscapeDataString(escola ?? "") + "&login=" + Uri.EscapeDataString(codigo ?? "") + "&senha=" + Uri.EscapeDataString(senha ?? "") ?? "");
+                var uri = string.Format($"https://api.school-grades.example/BrilaRexAPI/Aluno/LoginGet/json?escola=" + Uri.EscapeDataString(escola ?? "") + "&login=" + Uri.EscapeDataString(codigo ?? "") + "&senha=" + Uri.EscapeDataString(senha ?? "") ?? "");
                 HttpClient httpClient = new HttpClient();
                 HttpResponseMessage response = new HttpResponseMessage();
                 httpClient.DefaultRequestHeaders.Add("User-Agent", "Other");

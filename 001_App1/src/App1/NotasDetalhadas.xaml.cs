@@ -38,7 +38,7 @@ namespace App1
         {
             activ.IsRunning = true;
             ActivityIndicatorLayout.IsVisible = true;
-            await GetAsync(position, "http://api.school-grades.example/BrilaRexAPI/Aluno/NotasParciais?token=" + token + "&escola=" + colegio + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "&fase=" + fase ?? "");
+            await GetAsync(position, "https://api.school-grades.example/BrilaRexAPI/Aluno/NotasParciais?token=" + token + "&escola=" + colegio + "&etapa=" + etapa + "&curso=" + curso + "&codigo=" + codigo + "&fase=" + fase ?? "");
             activ.IsRunning = false;
             ActivityIndicatorLayout.IsVisible = false;
 

@@ -223,7 +223,7 @@ public async void imgNotasDetalhadas()
 
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "", $"http://api.escola.example/EscolaAPI/Aluno/Lista/json?token={token}&escola=" + escola);
+            await GetAsync("aluno", "", $"https://api.escola.example/EscolaAPI/Aluno/Lista/json?token={token}&escola=" + escola);
         }
 
 
@@ -233,7 +233,7 @@ public async void imgNotasDetalhadas()
             ActivityIndicatorLayout.IsVisible = true;
             try
             {
-                await GetAsync("Fase", botao, $"http://api.escola.example/EscolaAPI/Aluno/NotasParciais?token={token}&escola="
+                await GetAsync("Fase", botao, $"https://api.escola.example/EscolaAPI/Aluno/NotasParciais?token={token}&escola="
                 + colegio + "&etapa=" + etapa+ "&curso=" + curso + "&codigo=" + codigo + "&fase=" + fase);
             }
             catch { }

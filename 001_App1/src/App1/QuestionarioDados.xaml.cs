@@ -98,7 +98,7 @@ namespace App1
 		public async void GetAsync(string token, string escola, string etapa, string curso, string codigo, string turma)
 		{
 
-			var uri = string.Format("http://api.schoolportal.example/SchoolPortalAPI/questionario/dadosQuestionario/json?" +
+			var uri = string.Format("https://api.schoolportal.example/SchoolPortalAPI/questionario/dadosQuestionario/json?" +
 				"token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso +
 				"&serie=&mat=" + codigo + "&turma=" + turma + "&req=0&aluno=" + codigo);
 			HttpClient httpClient = new HttpClient();

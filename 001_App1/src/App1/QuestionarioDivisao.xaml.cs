@@ -48,7 +48,7 @@ namespace App1
 		public async void GetAsync(string token, string escola, string etapa, string codigo, string idQuestionario, string idBloc, string fase,string pg)
 		{
 
-			var uri = string.Format("http://api.schoolportal.example/SchoolPortalAPI/questionario/Questoes/json?" +
+			var uri = string.Format("https://api.schoolportal.example/SchoolPortalAPI/questionario/Questoes/json?" +
 				"token=&escola=" + escola + "&idQuestionario=" + idQuestionario + "&idBloco=" + idBloc + "&divisao=1&relativo=0" +
 				"&codigo=" + codigo + "&etapa=" + etapa + "&fase=" + fase + "&pg="+pg);
 

@@ -53,7 +53,7 @@ namespace App1
         {
    
             // Variável responsável por armazenar a URI que será utilizada na requisição
-            var uri = string.Format("http://api.school-portal.example/PortalAPI/questionario/Questoes/json?token=&escola=" + escola +
+            var uri = string.Format("https://api.school-portal.example/PortalAPI/questionario/Questoes/json?token=&escola=" + escola +
                                                                                               "&idQuestionario=" + idQuestionario +
                                                                                               "&idBloco=" + idBloco +
                                                                                               "&divisao=1" +

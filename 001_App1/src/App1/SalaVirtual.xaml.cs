@@ -155,14 +155,14 @@ namespace App1
         public async void alunos(string token, string escola)
         {
 
-            await GetAsync("aluno", "http://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola + "");
+            await GetAsync("aluno", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola + "");
         }
 
         public async void sVirtual(string token, string escola, string etapa, string turma, string codigo)
         {
             activ.IsRunning = true;
             ActivityIndicatorLayout.IsVisible = true;
-            await GetAsync("SalaVirtual", "http://api.portalescolar.example/PortalEscolarAPI/Aluno/SalaVirtual/json?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&turma=" + turma + "&codigo=" + codigo + "&qtde=5&pagina=1");
+            await GetAsync("SalaVirtual", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/SalaVirtual/json?token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&turma=" + turma + "&codigo=" + codigo + "&qtde=5&pagina=1");
             activ.IsRunning = false;
             ActivityIndicatorLayout.IsVisible = false;
 

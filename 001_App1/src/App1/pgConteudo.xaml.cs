@@ -39,13 +39,13 @@ namespace App1
         }
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "http://api.portal-escolar.example/PortalAPI/Aluno/Lista/json?token=" + token + "" + "&escola=" + escola + "");
+            await GetAsync("aluno", "https://api.portal-escolar.example/PortalAPI/Aluno/Lista/json?token=" + token + "" + "&escola=" + escola + "");
         }
         public async void cont(string token, string escola, string etapa, string turma, string codigo)
         {
             activ.IsRunning = true;
             ActivityIndicatorLayout.IsVisible = true;
-            await GetAsync("conteudo", "http://api.portal-escolar.example/PortalAPI/Aluno/Aulas/json?token=" + token + "" + "&escola=" + escola + "" + "&etapa=" + etapa + "" + "&turma=" + turma + "" + "&codigo=" + codigo + "" + "&qtde=50&pagina=1");
+            await GetAsync("conteudo", "https://api.portal-escolar.example/PortalAPI/Aluno/Aulas/json?token=" + token + "" + "&escola=" + escola + "" + "&etapa=" + etapa + "" + "&turma=" + turma + "" + "&codigo=" + codigo + "" + "&qtde=50&pagina=1");
             activ.IsRunning = false;
             ActivityIndicatorLayout.IsVisible = false;
         }
