@@ -12,8 +12,10 @@ public class notasDetalhadasLayout : ViewCell
 	{
 		base.OnBindingContextChanged();
 		// Late-bound, so a row item missing Calculo, Descricao, Peso, Nota, NotaMax or Avaliacoes
-		// throws only at runtime, when this cell is bound.
+		// throws only at runtime, when this cell is bound. A null context leaves the View as it is.
 		dynamic cell = BindingContext;
+		if (cell == null)
+			return;
 
 		var cellCalculo = new Label
 		{

@@ -33,6 +33,12 @@ namespace EscolaApi
 
         public JArray Mensagens => (JArray)dados["mensagens"];
 
+        /// <summary>The URL of each request answered, with its scheme; lock it to read it.</summary>
+        public List<Uri> Pedidos { get; } = new List<Uri>();
+
+        /// <summary>While set, every route answers 500, as a failing server does.</summary>
+        public bool Falhar { get; set; }
+
         public int Porta => ((IPEndPoint)ouvinte.LocalEndpoint).Port;
 
         public Servidor(int porta = 0, string pasta = null, string arquivoTokens = null)
@@ -146,6 +152,10 @@ namespace EscolaApi
             var rota = Rotas.FirstOrDefault(r => caminho.EndsWith("/" + r));
             if (rota == null)
                 return ("404 Not Found", "{}");
+            lock (Pedidos)
+                Pedidos.Add(uri);
+            if (Falhar)
+                return ("500 Internal Server Error", "Erro interno");
             lock (trava)
                 return ("200 OK", Rota(rota, Consulta(uri)).ToString(Newtonsoft.Json.Formatting.None));
         }

@@ -72,6 +72,13 @@ namespace App1.Tests
             phone.NoMain(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
         }
 
+        /// <summary>Picks student i in the page's side menu.</summary>
+        public static void EscolherAluno(Phone phone, int i)
+        {
+            var menu = phone.NoMain(() => phone.PaginaAtual.FindByName<StackLayout>("Menu").Children.OfType<ListView>().First());
+            phone.NoMain(() => menu.SelectedItem = ((System.Collections.IList)menu.ItemsSource)[i]);
+        }
+
         /// <summary>Taps row i of the page's list.</summary>
         public static void TocarLinha(Phone phone, int i, string lista = "list")
             => phone.NoMain(() => Nome<ListView>(phone, lista).NotifyRowTapped(i, null));
@@ -88,6 +95,16 @@ namespace App1.Tests
             Assert.True(phone.Esperar(() => phone.Pendente != null && (phone.Pendente.Mensagem == mensagem || phone.Pendente.Titulo == mensagem)), "sem alerta " + mensagem);
             phone.Responder(botao);
         }
+
+        /// <summary>The requests that the API stand-in has answered so far on that route.</summary>
+        public static Uri[] Pedidos(string rota)
+        {
+            lock (Api.Pedidos)
+                return Api.Pedidos.Where(u => u.AbsolutePath.EndsWith(rota, StringComparison.OrdinalIgnoreCase)).ToArray();
+        }
+
+        /// <summary>Checks that the app has sent every request to the API over https.</summary>
+        public static void SoHttps() => Assert.DoesNotContain(Pedidos(""), u => u.Scheme != "https");
 
         public static bool Mostrou(Phone phone, string texto)
         {

@@ -85,23 +85,29 @@ namespace App1.Tests
                 Tocar(phone, "CarregarAnt");
                 Assert.True(phone.Esperar(() => Regex.IsMatch(phone.Tela(), "\"Bom dia! A prova será na sexta.\"(.|\n)*\"Obrigada, professor.\"")));
 
+                phone.NoMain(() => Nome<Entry>(phone, "texto").Text = null);
                 Clicar(phone, "Enviar");
                 Responder(phone, "O campo texto não pode ser vazio");
                 phone.NoMain(() => Nome<Entry>(phone, "texto").Text = "Pode deixar, professor.");
                 var envio = DateTime.Now;
-                Clicar(phone, "Enviar");
+                phone.NoMain(() => { Clicar(phone, "Enviar"); Clicar(phone, "Enviar"); });
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Enviado em " + envio.ToString("dd'/'MM 'às' HH':'mm") + "\"") || phone.Tela().Contains("\"Enviado em " + DateTime.Now.ToString("dd'/'MM 'às' HH':'mm") + "\"")));
                 var enviada = Api.Mensagens.Single(m => (string)m["mensagem"] == "Pode deixar, professor.");
                 Assert.Equal("11", (string)enviada["para_idUsuario"]);
 
-                Api.NovaMensagem(Usuario, "MAT", "0", "11", "501", "Traga o livro amanhã.");
-                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Traga o livro amanhã.\"") && Nome<Label>(phone, "txtnotMenssagem").Text == "1"));
+                var livro = Api.NovaMensagem(Usuario, "MAT", "0", "11", "501", "Traga o livro amanhã.");
+                var caderno = Api.NovaMensagem(Usuario, "MAT", "0", "11", "501", "E o caderno.");
+                Assert.True(phone.Esperar(() => phone.Tela().Contains("\"E o caderno.\"") && Nome<Label>(phone, "txtnotMenssagem").Text == "2"));
+                Assert.True(phone.Esperar(() => (string)livro["lido"] != "" && (string)caderno["lido"] != ""));
 
-                Api.MarcarLida(enviada["idMensagem"].ToString());
                 phone.Comando("back");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is ConectPessoas));
+                var consultas = Pedidos("listarMensagens/json").Length;
+                Assert.False(phone.Esperar(() => Pedidos("listarMensagens/json").Length > consultas, 4));
+                Api.MarcarLida(enviada["idMensagem"].ToString());
                 TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is Conect && Regex.IsMatch(phone.Tela(), "\"Pode deixar, professor.\"\n.*\"Enviado em .*\"\n.*\"Lido em ")));
+                SoHttps();
             }
             finally
             {

@@ -24,6 +24,8 @@ namespace App1.Tests
                 Plugin.Connectivity.CrossConnectivity.Current.IsConnected = true;
                 Entrar(phone);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is Inicial));
+                Assert.Contains(Pedidos("LoginGet/json"), u => u.Query.Contains("senha=1234"));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -87,6 +89,9 @@ namespace App1.Tests
                     && phone.Tela().Contains("Label \"3º Ano B\"") && Nome<Label>(phone, "txtnotCare").Text == "1"), phone.Tela());
                 var pref = Android.App.Application.Context.GetSharedPreferences("Codigo", FileCreationMode.Private);
                 Assert.Equal("20261002", pref.GetString("Codigo", ""));
+                Assert.Equal("SYMELIA", Android.App.Application.Context.GetSharedPreferences("Escola", FileCreationMode.Private).GetString("Escola", ""));
+                Assert.Contains(Pedidos("AvisoComunicados"), u => u.Query.Contains("Escola=SYMELIA&Codigo=20261002"));
+                SoHttps();
 
                 var sair = phone.NoMain(() => (StackLayout)phone.PaginaAtual.FindByName<StackLayout>("Menu").Children[1]);
                 phone.NoMain(() => ((TapGestureRecognizer)sair.GestureRecognizers[0]).SendTapped(sair));

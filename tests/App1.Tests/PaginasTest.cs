@@ -40,6 +40,7 @@ namespace App1.Tests
                 phone.NoMain(() => celula.View.Descendants().OfType<Switch>().First().IsToggled = false);
                 Assert.Equal("112,", phone.NoMain(() => Application.Current.Properties["CodigoGps"]));
                 Assert.True(phone.Esperar(() => Api.Localizacoes.Any(l => l.Situacao == "DES" && l.Alunos == "112,")));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -65,6 +66,7 @@ namespace App1.Tests
                 phone.Tela();
                 phone.Comando("row 1 1");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Nenhum conteúdo encontrado\"")));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -77,12 +79,17 @@ namespace App1.Tests
             {
                 AbrirPorAulas(phone, "conteudobt");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is pgConteudo && phone.Tela().Contains("Frações equivalentes e simplificação de ...")));
+                var cargas = Pedidos("Aulas/json").Length;
+                EscolherAluno(phone, 0);
+                Assert.True(phone.Esperar(() => Pedidos("Aulas/json").Length > cargas && !Nome<ActivityIndicator>(phone, "activ").IsRunning));
                 TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is ConteudoPage));
+                Assert.False(phone.Esperar(() => phone.PaginaAtual.Navigation.NavigationStack.Count(p => p is ConteudoPage) > 1, 2));
                 var tela = phone.Tela();
                 Assert.Contains("\"11/12 - Matemática\"", tela);
                 Assert.Contains("simplificação de frações.\r\nExercícios da página 42.", tela);
                 Assert.Contains("\"Lista de exercícios 5\"", tela);
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -105,6 +112,12 @@ namespace App1.Tests
                 Assert.False(Nome<Label>(phone, "notific").IsVisible);
                 Clicar(phone, "Comunicados");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"02/12 - Calendário de provas\"")));
+                EscolherAluno(phone, 1);
+                Assert.True(phone.Esperar(() => Pedidos("Aulas/JSON").Any(u => u.Query.Contains("codigo=20261002")) && !Nome<ActivityIndicator>(phone, "activ").IsRunning));
+                Clicar(phone, "Ocorrências");
+                Assert.True(phone.Esperar(() => Pedidos("Ocorrencias/json").Any(u => u.Query.Contains("codigo=20261002")) && phone.Tela().Contains("Nenhuma Informação encontrada")
+                    && Nome<Button>(phone, "btFaltas").IsEnabled && Nome<Button>(phone, "btComunicados").IsEnabled));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -159,8 +172,66 @@ namespace App1.Tests
                 phone.Tela();
                 phone.Comando("row 1 1");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Não existem boletos em Aberto\"")));
+                phone.Comando("back");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Inicial));
+                Tocar(phone, "lyFin");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is Financeiro && phone.Tela().Contains("ImageCell \"Bruno Souza\"")));
+                EscolherAluno(phone, 0);
+                Assert.True(phone.Esperar(() => Pedidos("Financeiro/json").Last().Query.Contains("codigo=20261001") && !Nome<ActivityIndicator>(phone, "activ").IsRunning));
+                var cargas = Pedidos("Financeiro/json").Length;
+                Clicar(phone, "A Vencer");
+                Assert.True(phone.Esperar(() => Pedidos("Financeiro/json").Length > cargas));
+                Assert.Contains("codigo=20261001", Pedidos("Financeiro/json").Last().Query);
             }
             finally { phone.Parar(); }
+        }
+
+        [Fact]
+        public void AFailingServerIsToldOfOnEachPageAndNeverClosesTheApp()
+        {
+            const string Erro = "Opps aconteceu um erro inesperado, tente novamente !";
+            var phone = Logado();
+            try
+            {
+                Api.Falhar = true;
+                foreach (var (tile, pagina) in new[] { ("lyAul", typeof(Aulas)), ("lyEst", typeof(EstouChegando)), ("lyRel", typeof(QuestionarioDados)), ("layCare", typeof(ConectList)) })
+                {
+                    Tocar(phone, tile);
+                    Assert.True(phone.Esperar(() => pagina.IsInstanceOfType(phone.PaginaAtual)));
+                    Responder(phone, Erro);
+                    phone.Comando("back");
+                    Assert.True(phone.Esperar(() => phone.PaginaAtual is Inicial));
+                }
+                Tocar(phone, "lyFin");
+                Responder(phone, Erro);
+                Api.Falhar = false;
+
+                Tocar(phone, "lyRel");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDados && phone.Tela().Contains("Convívio em grupo")));
+                Api.Falhar = true;
+                TocarLinha(phone, 1);
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta));
+                Responder(phone, Erro);
+                phone.Comando("back");
+                phone.Comando("back");
+                Api.Falhar = false;
+
+                Tocar(phone, "lyEst");
+                Assert.True(phone.Esperar(() => phone.PaginaAtual is EstouChegando && phone.Tela().Contains("Switch")));
+                var chave = phone.NoMain(() => ((ViewCell)((ITemplatedItemsView<Cell>)Nome<ListView>(phone, "list")).TemplatedItems[0]).View.Descendants().OfType<Switch>().First());
+                var envios = Pedidos("LocalizacaoGravar/json").Length;
+                Api.Falhar = true;
+                phone.NoMain(() => chave.IsToggled = true);
+                Assert.True(phone.Esperar(() => Pedidos("LocalizacaoGravar/json").Length > envios));
+                phone.NoMain(() => chave.IsToggled = false);
+                Assert.True(phone.Esperar(() => Pedidos("LocalizacaoGravar/json").Last().Query.Contains("situacao=DES")));
+                Assert.Empty(phone.Falhas);
+            }
+            finally
+            {
+                Api.Falhar = false;
+                phone.Parar();
+            }
         }
 
         [Fact]
@@ -177,6 +248,7 @@ namespace App1.Tests
                 phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
                 Responder(phone, "Escolha a Fase", "3º Bimestre");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("\"Não existem informações para esta fase\"")));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -201,6 +273,10 @@ namespace App1.Tests
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasParciais));
                 TocarLinha(phone, 1);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is NotasDetalhadas && phone.Tela().Contains("Não existem notas para esta disciplina nesta fase")));
+                var celula = phone.NoMain(() => (ViewCell)((ITemplatedItemsView<Cell>)Nome<ListView>(phone, "list")).TemplatedItems[0]);
+                phone.NoMain(() => celula.BindingContext = null);
+                Assert.Empty(phone.Falhas);
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -220,6 +296,7 @@ namespace App1.Tests
                 phone.NoMain(() => ((IButtonController)Nome<Button>(phone, "btPrincipal")).SendClicked());
                 Responder(phone, "Escolha a Fase", "1º Bimestre");
                 Assert.True(phone.Esperar(() => phone.Tela().Contains("Português")));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }
@@ -237,6 +314,7 @@ namespace App1.Tests
                 TocarLinha(phone, 0);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta && phone.Tela().Contains("Expressa-se com clareza")));
                 Assert.Contains("Image \"http://docs.school-portal.example/colegios/SYMELIA/estrela.png\"", phone.Tela());
+                Assert.Null(phone.Pendente);
                 phone.Comando("back");
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDivisao));
                 TocarLinha(phone, 2);
@@ -246,6 +324,7 @@ namespace App1.Tests
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioDados));
                 TocarLinha(phone, 1);
                 Assert.True(phone.Esperar(() => phone.PaginaAtual is QuestionarioResposta && phone.Tela().Contains("\"Resposta: Sempre\"")));
+                SoHttps();
             }
             finally { phone.Parar(); }
         }

@@ -62,7 +62,14 @@ namespace App1
 
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "https://api.escola.example/EscolaAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola ?? "");
+            try
+            {
+                await GetAsync("aluno", "https://api.escola.example/EscolaAPI/Aluno/Lista/json?token=" + token + "&escola=" + escola ?? "");
+            }
+            catch
+            {
+                await DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
+            }
 
 
         }
@@ -208,7 +215,7 @@ namespace App1
                 txtRodape.Text = _items.Name;
             };
           
-            var tokenValido = jsonRepositories[0].Value<string>("tokenValido");
+            var tokenValido = jsonRepositories.First?.Value<string>("tokenValido");
 
             if (tokenValido == "False")
             { 

@@ -430,7 +430,7 @@ namespace App1
                         {
                             Application.Current.Properties.Clear();
                             int cont = this.Navigation.NavigationStack.Count();
-                            this.Navigation.RemovePage(this.Navigation.NavigationStack[cont]);
+                            this.Navigation.RemovePage(this.Navigation.NavigationStack[cont - 1]);
                         }
                     }
                 }

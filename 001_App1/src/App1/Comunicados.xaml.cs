@@ -262,6 +262,7 @@ namespace App1
 				await GetAsync(clear, tipo, url);
 			} catch  {
 			}
+			btFaltas.IsEnabled = btOcorrencias.IsEnabled = btComunicados.IsEnabled = true;
 			activ.IsRunning = false;
 			ActivityIndicatorLayout.IsVisible = false;
 		}
@@ -474,7 +475,7 @@ namespace App1
 				list.ItemTemplate = new DataTemplate(typeof(LayoutDinamico));
 
 				if (Device.OS == TargetPlatform.WinPhone) {
-					if (response3 [0].Value<string> ("tokenValido") == "False") {
+					if (response3.First?.Value<string> ("tokenValido") == "False") {
 
 						var reinicioSessao = await DisplayAlert ("O Token é inválido", "Reiniciar Sessão", null, "OK");
 						if (!reinicioSessao) {

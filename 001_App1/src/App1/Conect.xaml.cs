@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json.Linq;
@@ -123,9 +124,9 @@ namespace App1
             Envio.Tapped += async (e, s) => {
                 if (CrossConnectivity.Current.IsConnected == true)
                 {
-                    if (texto.Text != "")
+                    if (!string.IsNullOrEmpty(texto.Text))
                     {
-                        Enviar.IsEnabled = true;
+                        Enviar.IsEnabled = false;
                     await carremarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(), idProfessor.ToString());
                     }
                     else
@@ -141,9 +142,9 @@ namespace App1
 
                 if (CrossConnectivity.Current.IsConnected == true)
                 {
-                    if (texto.Text != "")
+                    if (!string.IsNullOrEmpty(texto.Text))
                     {
-                        Enviar.IsEnabled = true;
+                        Enviar.IsEnabled = false;
                         await carremarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(),idProfessor.ToString());
                     }
                     else
@@ -155,10 +156,12 @@ namespace App1
             };
 
             // Poll every 3 seconds with novas=1 so that only new messages come back. Returning
-            // true keeps the timer alive; it stops once "retorno" is "False" or has never been
-            // stored.
+            // true keeps the timer alive; it stops once the page has left the stack, or "retorno"
+            // is "False" or has never been stored.
             Device.StartTimer(TimeSpan.FromSeconds(3), () =>
             {
+                if (!Navigation.NavigationStack.Contains(this))
+                    return false;
                 try {
                    
                                 // This call is not awaited, so the check below reads whatever
@@ -196,8 +199,6 @@ namespace App1
             {
                 var uri = string.Format("https://api.school-portal.example/SchoolPortalAPI/Mensagens/listarMensagens/json?" + "token=" + token + "&escola=" + escola + "&turma=" + turma + "&codigo=" + codigo + "&coddis=" + codDis + "&subdis=" + subDis + "&pagina=0&idMensagemPag=" + IdMensagem + "&novas=" + nova + "");
                 
-                // index must start at 0 so older items are inserted from the top.
-                index = 0;
                 HttpClient _httpClient = new HttpClient();
                 HttpResponseMessage httpResponse = new HttpResponseMessage();
                 _httpClient.DefaultRequestHeaders.Add("User-Agent", "Other");
@@ -206,6 +207,10 @@ namespace App1
                 httpResponses.EnsureSuccessStatusCode();
 
                 var Jsonres = await httpResponses.Content.ReadAsStringAsync();
+
+                // index must start at 0 so older items are inserted from the top; it is reset
+                // after the await so that a load finishing meanwhile cannot move it.
+                index = 0;
 
                 // The endpoint answers with one JSON object, so wrapping it in brackets makes a
                 // one-element array that the loop below can walk.
@@ -346,12 +351,12 @@ namespace App1
                             // Login is inserted under this page before popping, so back navigation
                             // cannot return to the chat.
                             Navigation.InsertPageBefore(new Login("1"), this);
-                            await Navigation.PopAsync().ConfigureAwait(false);
+                            await Navigation.PopAsync();
                         }
                         else
                         {
                             Navigation.InsertPageBefore(new Login("1"), this);
-                            await Navigation.PopAsync().ConfigureAwait(false);
+                            await Navigation.PopAsync();
                         }
                     }
 
@@ -394,9 +399,12 @@ namespace App1
             }
             catch
             {
+                if (nova != "1")
+                    DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
             }
 
-            // Hidden after both success and failure, because the catch above swallows every error.
+            // Hidden after both success and failure, because the catch above swallows every error
+            // of a poll.
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
 
@@ -911,8 +919,10 @@ namespace App1
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
             // Every 3 seconds the receipt is looked up again until a read time is stored, then the
-            // timer stops.
+            // timer stops; it stops too when the message was not saved or the page has been left.
             Device.StartTimer(TimeSpan.FromSeconds(3), () => {
+                if (codigoMensagen == "" || codigoMensagen == "Null" || !Navigation.NavigationStack.Contains(this))
+                    return false;
 
 
                 
@@ -1098,9 +1108,9 @@ namespace App1
                     // parameters for them.
                     if (ListaLido != "")
                     { 
-                     // Drops the trailing comma left by the collecting loop.
-                     ListaLido = ListaLido.Remove(ListaLido.Length - 1);
-                     GravarLido(Application.Current.Properties["Escola"].ToString(), Application.Current.Properties["Codigo"].ToString(), Application.Current.Properties["Token"].ToString(), Application.Current.Properties["Turma"].ToString(), Application.Current.Properties["CodDis"].ToString(), Application.Current.Properties["SubDis"].ToString(), ListaLido);
+                     // Sends the list without the trailing comma left by the collecting loop, which
+                     // stays for the next id of the same poll.
+                     GravarLido(Application.Current.Properties["Escola"].ToString(), Application.Current.Properties["Codigo"].ToString(), Application.Current.Properties["Token"].ToString(), Application.Current.Properties["Turma"].ToString(), Application.Current.Properties["CodDis"].ToString(), Application.Current.Properties["SubDis"].ToString(), ListaLido.Remove(ListaLido.Length - 1));
                     }
                     barra = 0;
             }

@@ -265,12 +265,12 @@ namespace App1
                         if (Device.OS != TargetPlatform.iOS)
                         {
                             Navigation.InsertPageBefore(new Login("1"), this);
-                            await Navigation.PopAsync().ConfigureAwait(false);
+                            await Navigation.PopAsync();
                         }
                         else
                         {
                             Navigation.InsertPageBefore(new Login("1"), this);
-                            await Navigation.PopAsync().ConfigureAwait(false);
+                            await Navigation.PopAsync();
                         }
 
                     }
@@ -278,7 +278,7 @@ namespace App1
             }
             catch
             {
-
+                DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
             }
 
             ActivityIndicatorLayout.IsVisible = false;

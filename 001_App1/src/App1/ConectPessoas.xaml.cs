@@ -85,7 +85,7 @@ namespace App1
                     if (await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK") == false)
                     {
                         Navigation.InsertPageBefore(new Login("1"), this);
-                        await Navigation.PopAsync().ConfigureAwait(false);
+                        await Navigation.PopAsync();
                     }
                 }
             }

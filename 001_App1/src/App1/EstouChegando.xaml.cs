@@ -44,9 +44,19 @@ namespace App1
 
         private List<NomeAlunoEstouChegando> AlunosListEstouchegando = new List<NomeAlunoEstouChegando>();
 
+        // One position handler for every construction of the page, so that a new page replaces it.
+        static Gps g = new Gps();
+
         public async void alunos(String token, String escola)
         {
-            await GetAsync("aluno", "https://api.school-portal.example/SchoolApi/Aluno/Lista/json?token=" + token + "&escola=" + escola);
+            try
+            {
+                await GetAsync("aluno", "https://api.school-portal.example/SchoolApi/Aluno/Lista/json?token=" + token + "&escola=" + escola);
+            }
+            catch
+            {
+                await DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
+            }
         }
 
         public async Task<List<string>> GetAsync(string tipo, string endereco)
@@ -113,6 +123,8 @@ namespace App1
 
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                    {
+                       if (!Navigation.NavigationStack.Contains(this))
+                           return false;
 
                        if (Application.Current.Properties.ContainsKey("CodigoGps"))
                        {
@@ -159,11 +171,13 @@ namespace App1
 
                 alunos(Token, Escola.ToString());
 
-                Gps g = new Gps();
+                locator.PositionChanged -= g.locator_PositionChanged;
                 locator.PositionChanged += g.locator_PositionChanged;
 
                 Device.StartTimer(TimeSpan.FromSeconds(3), () =>
                 {
+                    if (!Navigation.NavigationStack.Contains(this))
+                        return false;
                     if (Application.Current.Properties.ContainsKey("retirar"))
                     {
                         alunos(Token, Escola.ToString());

@@ -239,7 +239,7 @@ namespace App1
                 layoutBotoes.IsVisible = false;
      
 
-                financero(Token.ToString(), Escola.ToString(), Codigo.ToString(), "AB");
+                financero(Token.ToString(), Escola.ToString(), App.Current.Properties["Codigo"].ToString(), "AB");
 
 
             };
@@ -248,7 +248,7 @@ namespace App1
                 
                 btPrincipal.Text = btPagos.Text;
                 layoutBotoes.IsVisible = false;
-                financero(Token.ToString(), Escola.ToString(), Codigo.ToString(), "PG");
+                financero(Token.ToString(), Escola.ToString(), App.Current.Properties["Codigo"].ToString(), "PG");
 
                
 
@@ -257,7 +257,7 @@ namespace App1
             {
                 btPrincipal.Text = btVencer.Text;
                 layoutBotoes.IsVisible = false;
-                financero(Token.ToString(), Escola.ToString(), Codigo.ToString(), "AV");
+                financero(Token.ToString(), Escola.ToString(), App.Current.Properties["Codigo"].ToString(), "AV");
 
             };
 
@@ -584,7 +584,7 @@ namespace App1
                             Application.Current.Properties.Clear();
 
                             int pages = Navigation.NavigationStack.Count();
-                            this.Navigation.RemovePage(this.Navigation.NavigationStack[pages]);
+                            this.Navigation.RemovePage(this.Navigation.NavigationStack[pages - 1]);
 
                         }
                     }

@@ -18,6 +18,8 @@ namespace App1
         /// </summary>
         public async void ativarGps(string Latitude, string Longitude, string token, string escola, string codigo)
         {
+            try
+            {
 
             
 
@@ -48,6 +50,10 @@ namespace App1
 
                 }
             
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>
@@ -55,6 +61,8 @@ namespace App1
         /// </summary>
         public async void desativarGps(string Latitude, string Longitude, string token, string escola, string codigo)
         {
+            try
+            {
 
             
                 // Tracking stops only when no students are selected, which is an empty CodigoGps;
@@ -74,6 +82,10 @@ namespace App1
                 httpClientGps.DefaultRequestHeaders.Add("User-Agent", "Other");
                 var conteudoStringGps = await (await httpClientGps.GetAsync(linkGps)).Content.ReadAsStringAsync();
             
+            }
+            catch
+            {
+            }
         }
 
 

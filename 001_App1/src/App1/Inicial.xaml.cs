@@ -383,7 +383,7 @@ namespace App1
             {
                 await Bol.ScaleTo(.5, 100);
                 await Bol.ScaleTo(1, 100);
-                Not.IsEnabled = false;
+                Bol.IsEnabled = false;
                 ActivityIndicatorLayout.IsVisible = true;
                 activ.IsRunning = true;
                 try
@@ -400,7 +400,7 @@ namespace App1
                 catch { }
                 ActivityIndicatorLayout.IsVisible = false;
                 activ.IsRunning = false;
-                Not.IsEnabled = true;
+                Bol.IsEnabled = true;
             };
             lyBol.GestureRecognizers.Add(boletim);
             Bol.GestureRecognizers.Add(boletim);
@@ -484,13 +484,13 @@ namespace App1
         {
             ActivityIndicatorLayout.IsVisible = true;
             activ.IsRunning = true;
-            await GetAsync("acesso", escola, "0", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Acessos?" + "token=" + token + "&" + "codigo=" + Application.Current.Properties["Codigo"].ToString());
+            await GetAsync("acesso", escola, "1", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Acessos?" + "token=" + token + "&" + "codigo=" + Application.Current.Properties["Codigo"].ToString());
             ActivityIndicatorLayout.IsVisible = false;
             activ.IsRunning = false;
         }
         public async void alunos(string token, string escola)
         {
-            await GetAsync("aluno", "", "0,", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?" + "token=" + token + "&" + "escola=" + escola);
+            await GetAsync("aluno", escola, "0,", "https://api.portalescolar.example/PortalEscolarAPI/Aluno/Lista/json?" + "token=" + token + "&" + "escola=" + escola);
         }
         public async void notificacoes(string token, string escola, string codigo)
         {
@@ -534,7 +534,7 @@ namespace App1
                 }
                 await Navigation.PushAsync(new Financeiro(ListFinanceiroIni));
             }
-            catch { }
+            catch { await DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK"); }
             return repositories;
         }
         public async Task<List<String>> GetAsync(string tipo, string escola, string id, string endereco)
@@ -543,6 +543,9 @@ namespace App1
             var uri = string.Format(endereco);
             List<String> repositories = new List<String>();
             int alert = 0;
+            // A connection regained clears the mark that an offline load left.
+            if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected == true)
+                conexao = 0;
             if (conexao == 0)
             {
                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected == true)
@@ -906,6 +909,10 @@ namespace App1
                                 if (n == 0)
                                 {
                                     btCare.IsVisible = false;
+                                }
+                                else
+                                {
+                                    btCare.IsVisible = true;
                                 }
 
 

@@ -525,7 +525,7 @@ public async void imgNotasDetalhadas()
 
                             Application.Current.Properties.Clear();
                             var page = Navigation.NavigationStack.Count();
-                            var razz = Navigation.NavigationStack[22];
+                            var razz = Navigation.NavigationStack[page - 1];
                             Navigation.RemovePage(razz);
                         }
                     }

@@ -97,6 +97,8 @@ namespace App1
 
 		public async void GetAsync(string token, string escola, string etapa, string curso, string codigo, string turma)
 		{
+			try
+			{
 
 			var uri = string.Format("https://api.schoolportal.example/SchoolPortalAPI/questionario/dadosQuestionario/json?" +
 				"token=" + token + "&escola=" + escola + "&etapa=" + etapa + "&curso=" + curso +
@@ -159,6 +161,11 @@ namespace App1
 
 			activ.IsRunning = false;
 			ActivityIndicatorLayout.IsVisible = false;
+			}
+			catch
+			{
+				await DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
+			}
 
 		}
 		public class DadosQuestionario

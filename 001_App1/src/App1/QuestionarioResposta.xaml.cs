@@ -67,7 +67,8 @@ namespace App1
             HttpResponseMessage response = new HttpResponseMessage();
 
             // Adiciona um USER AGENTE para get da requisição (responsavel que quem esta fazendo a requisição
-
+            try
+            {
                 client.DefaultRequestHeaders.Add("User-Agent", "Other");
                 response = await client.GetAsync(uri);
                 var statuscode = response.StatusCode;
@@ -75,8 +76,6 @@ namespace App1
 
                 response.EnsureSuccessStatusCode();
                 string result = await response.Content.ReadAsStringAsync();
-                
-                 this.DisplayAlert("", idQuestionario+"-"+idBloco+"-"+divisao+"-"+relativo+"-"+pg, "OK");
 
                 var jarray = JArray.Parse(result);
            
@@ -124,6 +123,11 @@ namespace App1
                 System.GC.Collect(); //forçando garbage collector
                 activ.IsRunning = false;
                 ActivityIndicatorLayout.IsVisible = false;
+            }
+            catch
+            {
+                await DisplayAlert("Erro", "Opps aconteceu um erro inesperado, tente novamente !", "OK");
+            }
             }
 
             public class RespostaQuestionarioDivisao

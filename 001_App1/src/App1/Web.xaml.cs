@@ -35,7 +35,7 @@ namespace App1
                 {
                     webView.Navigating += (s, e) =>
                     {
-                        if (e.Url.StartsWith("http") || url.StartsWith("https://"))
+                        if (e.Url.StartsWith("http") || e.Url.StartsWith("https://"))
                         {
 
                             try

@@ -16,6 +16,8 @@ namespace App1
     {
         List<NomeAlunoConteudo> AlunosListConteudo = new List<NomeAlunoConteudo>();
         List<conteudoList> conteudoListConteudo = new List<conteudoList>();
+        // The row handler is added by the first load of the contents only.
+        bool selecaoLigada;
         public pgConteudo(string token)
         {
             InitializeComponent();
@@ -152,7 +154,7 @@ namespace App1
                         ((ListView)sender).SelectedItem = null;
                     };
 
-                    if (json[0].Value<string>("tokenValido") == "False")
+                    if (json.First?.Value<string>("tokenValido") == "False")
                     {
 
                         if (await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK") == false)
@@ -195,7 +197,7 @@ namespace App1
                         if (Name != "" & Name != null)
                         {
 
-                            conteudoListConteudo.Add(new conteudoList(Name.Substring(0, 5) + " - " + Description, ContCerto, Tarefa, item.Value<string>("conteudo").ToString().Replace("<BR>", "\r\n")));
+                            conteudoListConteudo.Add(new conteudoList(Name.Substring(0, Math.Min(5, Name.Length)) + " - " + Description, ContCerto, Tarefa, (ContPage ?? "").Replace("<BR>", "\r\n")));
                         }
                     }
 
@@ -209,6 +211,7 @@ namespace App1
                     list.HasUnevenRows = true;
                     list.ItemTemplate = new DataTemplate(typeof(ConteudotualLayout));
 
+                    if (!selecaoLigada)
                     list.ItemSelected += async (sender, e) =>
                     {
                         var item3 = e.SelectedItem as conteudoList;
@@ -220,6 +223,7 @@ namespace App1
                         }
                         ((ListView)sender).SelectedItem = null;
                     };
+                    selecaoLigada = true;
 
                     if (Device.OS == TargetPlatform.WinPhone && json[0].Value<string>("tokenValido") == "False")
                     {
