@@ -85,7 +85,6 @@ namespace App1.Tests
                 Tocar(phone, "CarregarAnt");
                 Assert.True(phone.Esperar(() => Regex.IsMatch(phone.Tela(), "\"Bom dia! A prova será na sexta.\"(.|\n)*\"Obrigada, professor.\"")));
 
-                phone.NoMain(() => Nome<Entry>(phone, "texto").Text = null);
                 Clicar(phone, "Enviar");
                 Responder(phone, "O campo texto não pode ser vazio");
                 phone.NoMain(() => Nome<Entry>(phone, "texto").Text = "Pode deixar, professor.");
