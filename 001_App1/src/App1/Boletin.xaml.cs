@@ -203,7 +203,7 @@ namespace App1
                     };
 
 
-                    if (o[0].Value<string>("tokenValido") == "False")
+                    if (o.First?.Value<string>("tokenValido") == "False")
                     {
                         if (await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK")) { }
                         else

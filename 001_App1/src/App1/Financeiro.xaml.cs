@@ -517,7 +517,7 @@ namespace App1
                         ((ListView)sender).SelectedItem = null;
                     };
 
-                    if (json[0].Value<string>("tokenValido") == "False")
+                    if (json.First?.Value<string>("tokenValido") == "False")
                     {
                         var answer = await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK");
                         if (!answer)

@@ -382,7 +382,7 @@ public async void imgNotasDetalhadas()
                     };
 
 
-                    if (json[0].Value<string>("tokenValido") == "False")
+                    if (json.First?.Value<string>("tokenValido") == "False")
                     {
 
                         bool answer = await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK");

@@ -266,7 +266,7 @@ namespace App1
                         ((ListView)sender).SelectedItem = null;
                     };
 
-                    var tokenValido = json[0].Value<string>("tokenValido");
+                    var tokenValido = json.First?.Value<string>("tokenValido");
                     if (tokenValido == "False")
                     {
                         bool answer = await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK");
@@ -328,7 +328,7 @@ namespace App1
 
                     if (Device.OS == TargetPlatform.WinPhone)
                     {
-                        var tokenValido = json[0].Value<string>("tokenValido");
+                        var tokenValido = json.First?.Value<string>("tokenValido");
                         if (tokenValido == "False")
                         {
                             bool answer = await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK");
