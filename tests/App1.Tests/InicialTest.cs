@@ -83,8 +83,7 @@ namespace App1.Tests
                 Assert.True(Nome<View>(phone, "lyBol").IsVisible);
                 Assert.False(Nome<View>(phone, "lyAul1").IsVisible);
 
-                var menu = phone.NoMain(() => (ListView)phone.PaginaAtual.FindByName<StackLayout>("Menu").Children[0]);
-                phone.NoMain(() => menu.SelectedItem = ((System.Collections.IList)menu.ItemsSource)[1]);
+                EscolherAluno(phone, 1);
                 Assert.True(phone.Esperar(() => !Nome<View>(phone, "lyBol").IsVisible && Nome<View>(phone, "lyAul1").IsVisible
                     && phone.Tela().Contains("Label \"3º Ano B\"") && Nome<Label>(phone, "txtnotCare").Text == "1"), phone.Tela());
                 var pref = Android.App.Application.Context.GetSharedPreferences("Codigo", FileCreationMode.Private);

@@ -66,9 +66,9 @@ namespace App1
             HttpClient client = new HttpClient();
             HttpResponseMessage response = new HttpResponseMessage();
 
-            // Adiciona um USER AGENTE para get da requisição (responsavel que quem esta fazendo a requisição
             try
             {
+            // Adiciona um USER AGENTE para get da requisição (responsavel que quem esta fazendo a requisição
                 client.DefaultRequestHeaders.Add("User-Agent", "Other");
                 response = await client.GetAsync(uri);
                 var statuscode = response.StatusCode;
