@@ -157,7 +157,7 @@ namespace App1
 			}
 			list.ItemsSource = dadosList;
 			list.HasUnevenRows = true;
-			list.ItemTemplate = new DataTemplate(typeof(QuartionarioDadosLayout));
+			list.ItemTemplate = new DataTemplate(typeof(QuestionarioDadosLayout));
 
 			activ.IsRunning = false;
 			ActivityIndicatorLayout.IsVisible = false;
@@ -273,7 +273,7 @@ namespace App1
 		}
 
 	}
-	public class QuartionarioDadosLayout : ViewCell
+	public class QuestionarioDadosLayout : ViewCell
 	{
 		protected override void OnBindingContextChanged()
 		{

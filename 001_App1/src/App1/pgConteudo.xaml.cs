@@ -209,7 +209,7 @@ namespace App1
 
                     list.ItemsSource = conteudoListConteudo;
                     list.HasUnevenRows = true;
-                    list.ItemTemplate = new DataTemplate(typeof(ConteudotualLayout));
+                    list.ItemTemplate = new DataTemplate(typeof(ConteudoLayout));
 
                     if (!selecaoLigada)
                     list.ItemSelected += async (sender, e) =>

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 /// <summary>
 /// Row showing a content entry's title above its bold description.
 /// </summary>
-public class ConteudotualLayout : ViewCell
+public class ConteudoLayout : ViewCell
 {
 	protected override void OnBindingContextChanged()
 	{
