@@ -106,12 +106,12 @@ namespace App1
             var repositories = new List<string>();
             try
             {
-                var gitHubUrl = string.Format(endereco);
+                var url = string.Format(endereco);
 
                 var client = new HttpClient();
                 var response = new HttpResponseMessage();
                 client.DefaultRequestHeaders.Add("User-Agent", "Other");
-                response = await client.GetAsync(gitHubUrl);
+                response = await client.GetAsync(url);
                 var statuscode = response.StatusCode;
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
@@ -285,10 +285,10 @@ namespace App1
                             layoutBotoes.Children.Add(listfase);
                         }
                         var disciplinas = item["componentes"];
-                        int auxx = 0;
+                        int contComponente = 0;
                         foreach (var componente in disciplinas)
                         {
-                            if (auxx != 0)
+                            if (contComponente != 0)
                             {
                                 var stackCab = new StackLayout();
                                 stackCab.HorizontalOptions = LayoutOptions.EndAndExpand;
@@ -308,7 +308,7 @@ namespace App1
 
                                 cabecalho.Children.Add(stackCab);
                             }
-                            auxx++;
+                            contComponente++;
                         }
                     }
                         foreach (var item in o)
@@ -316,101 +316,100 @@ namespace App1
                             var valores = item["disciplinas"];
                             foreach (var BOL in valores)
                             {
-                                int auxxx = 0;
-                                string _1 = "";
-                                string _2 = "";
-                                string _3 = "";
-                                string _4 = "";
-                                string _5 = "";
-                                string _6 = "";
-                                string _7 = "";
-                                string _D = "";
-                                _D = BOL.Value<string>("descricao");
+                                int qtdeNotas = 0;
+                                string not1 = "";
+                                string not2 = "";
+                                string not3 = "";
+                                string not4 = "";
+                                string not5 = "";
+                                string not6 = "";
+                                string not7 = "";
+                                string descricao = BOL.Value<string>("descricao");
 
                                 var not = BOL["valores"];
                                 foreach (var Nota in not)
                                 {
-                                    auxxx++;
+                                    qtdeNotas++;
                                 }
 
-                                if (0 < auxxx)
+                                if (0 < qtdeNotas)
                                 {
                                     if (not[0].Value<string>("valor") == "")
                                     {
-                                        _1 = "-";
+                                        not1 = "-";
                                     }
                                     else
                                     {
-                                        _1 = not[0].Value<string>("valor");
+                                        not1 = not[0].Value<string>("valor");
                                     }
                                 }
-                                if (1 < auxxx)
+                                if (1 < qtdeNotas)
                                 {
                                     if (not[1].Value<string>("valor") == "")
                                     {
-                                        _2 = "-";
+                                        not2 = "-";
                                     }
                                     else
                                     {
-                                        _2 = not[1].Value<string>("valor");
+                                        not2 = not[1].Value<string>("valor");
                                     }
                                 }
-                                if (2 < auxxx)
+                                if (2 < qtdeNotas)
                                 {
                                     if (not[2].Value<string>("valor") == "")
                                     {
-                                        _3 = "-";
+                                        not3 = "-";
                                     }
                                     else
                                     {
-                                        _3 = not[2].Value<string>("valor");
+                                        not3 = not[2].Value<string>("valor");
                                     }
                                 }
-                                if (3 < auxxx)
+                                if (3 < qtdeNotas)
                                 {
                                     if (not[3].Value<string>("valor") == "")
                                     {
-                                        _4 = "-";
+                                        not4 = "-";
                                     }
                                     else
                                     {
-                                        _4 = not[3].Value<string>("valor");
+                                        not4 = not[3].Value<string>("valor");
                                     }
                                 }
-                                if (4 < auxxx)
+                                if (4 < qtdeNotas)
                                 {
                                     if (not[4].Value<string>("valor") == "")
                                     {
-                                        _5 = "-";
+                                        not5 = "-";
                                     }
                                     else
                                     {
-                                        _5 = not[4].Value<string>("valor");
+                                        not5 = not[4].Value<string>("valor");
                                     }
                                 }
-                                if (5 < auxxx)
+                                if (5 < qtdeNotas)
                                 {
                                     if (not[5].Value<string>("valor") == "")
                                     {
-                                        _6 = "-";
+                                        not6 = "-";
                                     }
                                     else
                                     {
-                                        _6 = not[5].Value<string>("valor");
+                                        not6 = not[5].Value<string>("valor");
                                     }
                                 }
-                                if (6 < auxxx)
+                                if (6 < qtdeNotas)
                                 {
                                     if (not[6].Value<string>("valor") == "")
                                     {
-                                        _7 = "-";
+                                        not7 = "-";
                                     }
                                     else
                                     {
-                                        _7 = not[6].Value<string>("valor");
+                                        not7 = not[6].Value<string>("valor");
                                     }
                                 }
-                                NotList.Add(new BolNot(_D, _1, _2, _3, _4, _5, _6, _7));
+                                NotList.Add(new BolNot(descricao, not1, not2, not3, not4, not5, not6, not7));
                             }
                             if(NotList.Count == 0)
                             {
