@@ -17,7 +17,7 @@ namespace App1
         int page;
         string retorno = "";
 
-        public ConectList(string escola, string nome, string codigo, string foto, string curso, string tokem, string etapa, string turma)
+        public ConectList(string escola, string nome, string codigo, string foto, string curso, string token, string etapa, string turma)
         {
             try
             {
@@ -43,7 +43,7 @@ namespace App1
                 string TurmaSpace = removerAcentos.remover(turma);
                 string CursoSpace = removerAcentos.remover(curso);
 
-                montarLista(codigo, tokem, escola, nome, foto, CursoSpace, etapa, TurmaSpace);
+                montarLista(codigo, token, escola, nome, foto, CursoSpace, etapa, TurmaSpace);
 
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
@@ -232,8 +232,8 @@ namespace App1
                                     {
                                         if (CrossConnectivity.Current.IsConnected)
                                         {
-                                            var frag = Application.Current.Properties["cur"].ToString();
-                                            await Navigation.PushAsync(new ConectPessoas(escola, nomeAluno, codigo, foto, frag, token));
+                                            var nomeCurso = Application.Current.Properties["cur"].ToString();
+                                            await Navigation.PushAsync(new ConectPessoas(escola, nomeAluno, codigo, foto, nomeCurso, token));
 
                                         }
                                         else
@@ -289,10 +289,10 @@ namespace App1
 
         public class notificacoesList
         {
-            string ta;
-            string tb;
-            string tc;
-            string td;
+            string tipo;
+            string urlImagem;
+            string descricao;
+            string qtde;
 
             public notificacoesList(string tipo, string urlImagem, string descricao, string qtde)
             {
@@ -304,19 +304,19 @@ namespace App1
 
             public string Tipo
             {
-                set { ta = value; }
+                set { tipo = value; }
             }
             public string UrlImagem
             {
-                set { tb = value; }
+                set { urlImagem = value; }
             }
             public string Descricao
             {
-                set { tc = value; }
+                set { descricao = value; }
             }
             public string Qtde
             {
-                set { td = value; }
+                set { qtde = value; }
             }
         }
     }

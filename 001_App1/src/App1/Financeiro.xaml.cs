@@ -272,11 +272,11 @@ namespace App1
                 string venc = boleto.Vencimento;
                 string dig = boleto.Digitavel;
                 string valor = boleto.Valor;
-                string by = boleto.ValorPG;
+                string valorPago = boleto.ValorPG;
 
                 if (sit.ToString() == "PG")
                 {
-                    DisplayAlert(dig.ToString(), "Valor: R$" + valor+ "\r\nValor Pago: R$" + by , "OK");
+                    DisplayAlert(dig.ToString(), "Valor: R$" + valor+ "\r\nValor Pago: R$" + valorPago , "OK");
                 }
                 else
                if (sit.ToString() == "AB")

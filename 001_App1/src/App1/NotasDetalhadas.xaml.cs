@@ -139,8 +139,8 @@ namespace App1
                         if (answer == false)
                         {
                             Application.Current.Properties.Clear();
-                            int xxx = Navigation.NavigationStack.Count();
-                            var index = Navigation.NavigationStack[xxx - 1];
+                            int pages = Navigation.NavigationStack.Count();
+                            var index = Navigation.NavigationStack[pages - 1];
                             Navigation.RemovePage(index);
                         }
 

@@ -525,8 +525,8 @@ public async void imgNotasDetalhadas()
 
                             Application.Current.Properties.Clear();
                             var page = Navigation.NavigationStack.Count();
-                            var razz = Navigation.NavigationStack[page - 1];
-                            Navigation.RemovePage(razz);
+                            var pagina = Navigation.NavigationStack[page - 1];
+                            Navigation.RemovePage(pagina);
                         }
                     }
                 }

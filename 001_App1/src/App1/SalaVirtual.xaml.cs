@@ -211,7 +211,7 @@ namespace App1
                     listaAlunos.SetValue(TextCell.TextColorProperty, Color.White);
                     listaAlunos.SetValue(TextCell.DetailColorProperty, Color.White);
                     listaAlunos.SetBinding(ImageCell.ImageSourceProperty, "Image");
-                    var lvArtigos = new ListView { ItemsSource = AlunosListConteudo, ItemTemplate = listaAlunos, BackgroundColor = Color.FromHex("#A56501") };
+                    var listView = new ListView { ItemsSource = AlunosListConteudo, ItemTemplate = listaAlunos, BackgroundColor = Color.FromHex("#A56501") };
                     var sair = new Image { Source = "sair", HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 15 };
                     StackLayout dadosAluno = new StackLayout { Padding = new Thickness(10), Spacing = 50, VerticalOptions = LayoutOptions.EndAndExpand, BackgroundColor = Color.FromHex("#A56501"), Orientation = StackOrientation.Horizontal,
                         Children = {
@@ -219,7 +219,7 @@ namespace App1
 					sair
 				}};
 
-                    Menu.Children.Add(lvArtigos);
+                    Menu.Children.Add(listView);
                     Menu.Children.Add(dadosAluno);
 
                     var tap = new TapGestureRecognizer();
@@ -240,7 +240,7 @@ namespace App1
                         }
                     };
                     sair.GestureRecognizers.Add(tap);
-                    lvArtigos.ItemSelected += async (sender, e) =>
+                    listView.ItemSelected += async (sender, e) =>
                     {
 
                         if (e.SelectedItem == null)

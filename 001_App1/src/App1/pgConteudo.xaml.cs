@@ -230,8 +230,8 @@ namespace App1
                         if (await DisplayAlert("O Token é inválido", "Reiniciar Sessão", null, "OK") == false)
                         {
                             Application.Current.Properties.Clear();
-                            int ptc_count = this.Navigation.NavigationStack.Count();
-                            this.Navigation.RemovePage(this.Navigation.NavigationStack[ptc_count - 1]);
+                            int pages = this.Navigation.NavigationStack.Count();
+                            this.Navigation.RemovePage(this.Navigation.NavigationStack[pages - 1]);
                         }
                     }
                 }
