@@ -306,10 +306,6 @@ namespace App1
                                  imgNot.IsVisible = true;
                                     if (Device.OS == TargetPlatform.iOS)
                                     {
-                                        var contentHeightScroll = scroll.ContentSize.Height;
-
-                                        var contentHeightScrollCansitle = scroll.Height;
-
                                         // "fimScroll" is set to 0 in the constructor.
                                         var position = Convert.ToDouble(Application.Current.Properties["fimScroll"].ToString());
 
