@@ -9,7 +9,7 @@ namespace App1.Tests
     [Collection("App")]
     public class PaginasTest
     {
-        /// <summary>Opens Aulas from Inicial's tile, checks that it shows its two images (J6), then taps one.</summary>
+        /// <summary>Opens Aulas from Inicial's tile, checks that it shows its two images, then taps one.</summary>
         static void AbrirPorAulas(Android.Host.Phone phone, string imagem)
         {
             Tocar(phone, "lyAul");
