@@ -127,7 +127,7 @@ namespace App1
                     if (!string.IsNullOrEmpty(texto.Text))
                     {
                         Enviar.IsEnabled = false;
-                    await carremarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(), idProfessor.ToString());
+                    await carregarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(), idProfessor.ToString());
                     }
                     else
                         DisplayAlert("ERRO", "O campo texto não pode ser vazio", "OK");
@@ -145,7 +145,7 @@ namespace App1
                     if (!string.IsNullOrEmpty(texto.Text))
                     {
                         Enviar.IsEnabled = false;
-                        await carremarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(),idProfessor.ToString());
+                        await carregarMy(nomeAluno, nomeProf, foto, curso, escola, codigo, token, turma, codDis, subDis, idUsuario.ToString(),idProfessor.ToString());
                     }
                     else
                     {
@@ -295,7 +295,7 @@ namespace App1
                             }
                         }
                             if (Zerar == 0) {  
-                                // The user's own messages are skipped here because carremarMy
+                                // The user's own messages are skipped here because carregarMy
                                 // already drew them when they were sent.
                                 if (de_idUsuario != idUsuario.ToString())
                                 { 
@@ -739,7 +739,7 @@ namespace App1
         /// Sends the text in the input. A bubble with "Enviando" and a spinner is drawn first, then
         /// updated from the server reply.
         /// </summary>
-        public async Task<List<string>> carremarMy(string nomeAluno, string nomeProf, string foto, string curso, string escola, string codigo, string token, string turma, string codDis, string subDis,string idUsuario,string idProfessor)
+        public async Task<List<string>> carregarMy(string nomeAluno, string nomeProf, string foto, string curso, string escola, string codigo, string token, string turma, string codDis, string subDis,string idUsuario,string idProfessor)
         {
 
             //Enviar Mesagem
